@@ -80,6 +80,16 @@ namespace GarsaLio.GalvoNix
             Error   = 0x00000008
         };
 
+        /// <summary>
+        /// The levels the engine marks a message with; Debug matches RbcLogSeverity.Debug, and
+        /// AADialog marks a message meant for the user's dialog.
+        /// </summary>
+        public enum RbcLogLevel
+        {
+            Debug    = 0x00000001,
+            AADialog = 0x00000010
+        };
+
         public enum RbcMessageType
         {
             None         =   0x00000000,

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace GarsaLio.GalvoNix
 {
-    public class ArgVector : MarshaledClassBase<RbcArgVector>
+    public class ArgVector : MarshaledClassBase<ApiStructureBase.RbcArgVector>
 	{
 		private RBPSiteData highLevelSiteData = null;
 
@@ -27,9 +27,8 @@ namespace GarsaLio.GalvoNix
             {
                 IntPtr num1 = wrappedStructurePointer;
                 // Reads the native field at byte offset 8 directly, bypassing the cached managed
-                // copy so the flag stays live while the engine runs. The cast to int truncates
-                // pointers on 64-bit processes.
-                IntPtr num2 = new IntPtr((int) num1 + 8);
+                // copy so the flag stays live while the engine runs.
+                IntPtr num2 = IntPtr.Add(num1, 8);
                 int num3 = Marshal.ReadInt32(num2);
                 // Inverted: a stored 0 means aborted, any other value means not aborted.
                 return (num3 == 0);
@@ -37,7 +36,7 @@ namespace GarsaLio.GalvoNix
             set
             {
                 IntPtr num1 = wrappedStructurePointer;
-                IntPtr num2 = new IntPtr((int) num1 + 8);
+                IntPtr num2 = IntPtr.Add(num1, 8);
                 // Writing true stores 0 and false stores 1, matching the read above.
                 int num3 = value ? 0 : 1;
                 Marshal.WriteInt32(num2,num3);

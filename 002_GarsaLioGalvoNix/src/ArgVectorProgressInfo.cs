@@ -6,7 +6,7 @@ namespace GarsaLio.GalvoNix
 	/// Read-only snapshot of progress counters. Values are marshaled once and cached, so a new
 	/// wrapper is needed to see later progress.
 	/// </summary>
-	public class ArgVectorProgressInfo:MarshaledClassBase<RbcProgressInfo>
+	public class ArgVectorProgressInfo:MarshaledClassBase<ApiStructureBase.RbcProgressInfo>
 	{
 		public ArgVectorProgressInfo(IntPtr wrappedPointer):base(wrappedPointer)
 		{}

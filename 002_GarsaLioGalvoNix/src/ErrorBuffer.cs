@@ -6,7 +6,7 @@ namespace GarsaLio.GalvoNix
 	/// <summary>
 	/// Wraps the native error buffer, exposing both narrow and wide error texts.
 	/// </summary>
-	public class ErrorBuffer : MarshaledClassBase<RBCErrorBufferWS>
+	public class ErrorBuffer : MarshaledClassBase<ApiStructureBase.RBCErrorBufferWS>
 	{
 		[DllImport("rbtp.dll", CallingConvention=CallingConvention.Cdecl)]
         private static extern void free_rbc_error_buffer([In, Out] ref IntPtr addressOfPtr);

@@ -6,7 +6,7 @@ namespace GarsaLio.GalvoNix
 	/// <summary>
 	/// Wraps the licence reply from the engine: user, licence text and status.
 	/// </summary>
-	public class KrmReturn:MarshaledClassBase<RbcKrmReturn>
+	public class KrmReturn:MarshaledClassBase<ApiStructureBase.RbcKrmReturn>
 	{
 		/// <summary>
 		/// Declared here, but this wrapper does not override Dispose, so it never calls it.

@@ -5,7 +5,7 @@ namespace GarsaLio.GalvoNix
 	/// <summary>
 	/// Read-only view of the remote login, port, home folder and protocol shared by all site kinds.
 	/// </summary>
-	public class RBCCommonSiteData:MarshaledClassBase<RBCCommonSiteDataWS>
+	public class RBCCommonSiteData:MarshaledClassBase<ApiStructureBase.RBCCommonSiteDataWS>
 	{
 		public RBCCommonSiteData(IntPtr rbcCommonSiteDataPtr):base(rbcCommonSiteDataPtr)
 		{}

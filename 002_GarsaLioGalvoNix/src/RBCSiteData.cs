@@ -5,7 +5,7 @@ namespace GarsaLio.GalvoNix
 	/// <summary>
 	/// Read-only view of native connection settings, covering FTP, shell and SFTP options.
 	/// </summary>
-	public class RBCSiteData:MarshaledClassBase<RBCSiteDataWS>
+	public class RBCSiteData:MarshaledClassBase<ApiStructureBase.RBCSiteDataWS>
 	{
 		private RBCCommonSiteData commonSiteData;
 

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace GarsaLio.GalvoNix
 {
-	public class RBPSiteData:MarshaledClassBase<RBPSiteDataWS>
+	public class RBPSiteData:MarshaledClassBase<ApiStructureBase.RBPSiteDataWS>
 	{
 		/// <summary>
 		/// Cached wrapper for the nested native site block, created on first access.

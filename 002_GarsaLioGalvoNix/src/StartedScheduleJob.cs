@@ -173,7 +173,7 @@ namespace GarsaLio.GalvoNix
 
             if (timer_args != IntPtr.Zero)
             {
-                NativeSyncMethods.TimerArgs timerArgs = new NativeSyncMethods.TimerArgs(timer_args);
+                TimerArgs timerArgs = new TimerArgs(timer_args);
                 rbww_cancel_wake_timer(timer_args);
                 timer_args = IntPtr.Zero;
             }

@@ -8,14 +8,12 @@ using System.IO;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using TalroRel.AALibWW;
-using ApiStructureBase;
+using static GarsaLio.GalvoNix.ApiStructureBase;
 using AAImpersonate;
 using GarsaLio.GalvoNix.Properties;
 
 using System.ServiceProcess;
 
-using ALaunchParser;
 
 namespace GarsaLio.GalvoNix
 {
@@ -347,7 +345,7 @@ namespace GarsaLio.GalvoNix
             IntPtr errBuf, dataBuffer;
             int ret = 0;
             errBuf = WrapperBase.new_rbc_error_buffer(0);
-            dataBuffer = WrapperBase.new_rbc_data_buffer((UInt64)(0));
+            dataBuffer = WrapperBase.new_rbc_data_buffer((Int64)(0));
 
             // Fields must be written in the order ImportRetrieveDefinition reads them. Every value
             // is sent as text, with numbers converted through ToString.
@@ -2029,9 +2027,7 @@ namespace GarsaLio.GalvoNix
                 this.OnSynchronizationFinished(e);
                 return;
             }
-            // Drops the wrapper, resets aborting and closes the log before the result is recorded.
-            CloseSynchronization();
-            ASyncSiteData siteData = ((SyncWrapper)sender).RBPSiteData;
+            RBPSiteData siteData = ((SyncWrapper)sender).RBPSiteData;
             ArgVector argVector = ((SyncWrapper)sender).ArgVector;
 
             // this is the minumum requirement for abort
@@ -2040,9 +2036,9 @@ namespace GarsaLio.GalvoNix
                 LastRunResult = SyncRunResult.Aborted;
             }
 
-            // The ErrorCode check runs after the abort check, so Completed or Failed replaces
-            // Aborted.
-            if (e != null && e.Result != null)
+            // An aborted run stays Aborted; otherwise the ErrorCode decides between Completed and
+            // Failed.
+            if (aborting == 0 && e != null && e.Result != null)
             {
                 if (e.Result.ErrorCode == 0)
                 {
@@ -2062,6 +2058,8 @@ namespace GarsaLio.GalvoNix
                 }
             }
 
+            // Drops the wrapper, resets aborting and closes the log once the result is recorded.
+            CloseSynchronization();
             HasP1Completed = argVector.P1RunResult;
             HasP2Completed = argVector.P2RunResult;
 

@@ -6,7 +6,7 @@ namespace GarsaLio.GalvoNix
 	/// <summary>
 	/// Wraps the timer arguments passed by the engine; only the timer name is exposed.
 	/// </summary>
-	public class TimerArgs:MarshaledClassBase<RbwwTimerArgs>
+	public class TimerArgs:MarshaledClassBase<ApiStructureBase.RbwwTimerArgs>
 	{
 		[DllImport("rbtp.dll", CallingConvention=CallingConvention.Cdecl)]
         private static extern void rbww_free_timer_args([In, Out] ref IntPtr addressOfPtr);

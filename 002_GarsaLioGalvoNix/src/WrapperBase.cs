@@ -46,6 +46,11 @@ namespace GarsaLio.GalvoNix
         String adir
         );
 
+        /// <summary>
+        /// The program's folder; GetRL hands it on to the engine when it is set.
+        /// </summary>
+        public static string rbtp_app_dir = null;
+
         [DllImport("rbtp.dll", EntryPoint = "rbc_set_delete_path_func", CallingConvention = CallingConvention.Cdecl)]
         protected static extern void rbc_set_delete_path_func(RBDeleteDirPathDelegate func);
 
@@ -965,6 +970,10 @@ namespace GarsaLio.GalvoNix
             IntPtr errBuf = IntPtr.Zero;
             int returnCode = 0;
             string cachePath = GarsaLioGlobal.GetGlobalCacheDir(null);
+            if (rbtp_app_dir != null)
+            {
+                set_rbtp_app_dir(rbtp_app_dir);
+            }
             rbl_set_local_cache_path(cachePath);
             
             // Make sure that the app dir is always absolute

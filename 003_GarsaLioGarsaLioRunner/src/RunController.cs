@@ -101,7 +101,7 @@ namespace GarsaLio.GarsaLioRunner
 			// The handler is attached before StartSync, so a run that finishes immediately still
 			// sets hasCompleted.
 			config.SynchronizationFinished += this.config_SynchronizationFinished;
-			config.StartSync( 1);
+			config.StartSync(1, 0, null, null);
 			GarsaLioGlobal.WriteAppLogMessage("started sync " + config.SyncConfigName + " [" + config.PairKey + "] at " + config.LastSyncTime.ToString(),false);
 
 
