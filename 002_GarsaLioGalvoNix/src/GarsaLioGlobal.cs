@@ -683,13 +683,14 @@ namespace GarsaLio.GalvoNix
                 doc.AppendChild(syncConfigNode);
 
                 XmlNode userNode = doc.CreateElement("_inf1");
-                // The values are written through CreateUserInfoString, the form that GetOEMInfo
-                // later passes to DataProtector.Decrypt.
-                userNode.AppendChild(doc.CreateTextNode(DataProtector.CreateUserInfoString(user)));
+                // The user name is encrypted with a fixed key and the password with the encrypted
+                // user name, the form that GetOEMInfo later passes to DataProtector.Decrypt.
+                String encryptedUser = DataProtector.Encrypt(user, "aa_oem_config.xml");
+                userNode.AppendChild(doc.CreateTextNode(encryptedUser));
                 syncConfigNode.AppendChild(userNode);
 
                 XmlNode passwordNode = doc.CreateElement("_inf2");
-                passwordNode.AppendChild(doc.CreateTextNode(DataProtector.CreateUserInfoString(pass)));
+                passwordNode.AppendChild(doc.CreateTextNode(DataProtector.Encrypt(pass, encryptedUser)));
                 syncConfigNode.AppendChild(passwordNode);
 
                 doc.Save(oemFilePath);

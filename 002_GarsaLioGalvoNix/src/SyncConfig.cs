@@ -465,7 +465,7 @@ namespace GarsaLio.GalvoNix
             string cfgFolderPath = GetConfigFolderPath();
             int cfgPathLen = cfgFolderPath.Length;
             lastLogPath = pathNow.Substring(cfgPathLen);
-            if (lastLogPath.StartsWith("\\"))
+            if (lastLogPath.StartsWith("\\") || lastLogPath.StartsWith("/"))
                 lastLogPath = lastLogPath.Substring(1);
         }
         private string syncWillRunBefore;

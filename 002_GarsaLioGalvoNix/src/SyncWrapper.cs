@@ -168,7 +168,7 @@ namespace GarsaLio.GalvoNix
         void syncWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // The pid file is kept fresh while the engine runs, and the abort file stops it.
-            watchTimer = new Timer(new TimerCallback(WatchRun), null, 0, 1000);
+            watchTimer = new Timer(new TimerCallback(WatchRun), null, 0, 500);
             try
             {
                 IntPtr args = argVector.WrappedStructurePointer;

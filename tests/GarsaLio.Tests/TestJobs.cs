@@ -51,6 +51,8 @@ namespace GarsaLio.Tests
             ManualResetEvent done = new ManualResetEvent(false);
             SynchronizationFinishedEventHandler handler = (s, e) => { finished = e; done.Set(); };
             config.SynchronizationFinished += handler;
+            // As in GarsaLioRunner, the events come on pool threads.
+            SynchronizationContext.SetSynchronizationContext(null);
             config.StartSync(0, isRetrieve, items, null);
             whileRunning?.Invoke();
             Assert.True(done.WaitOne(60000), "the run did not finish");
