@@ -288,7 +288,7 @@ namespace GarsaLio
                                 }
                             }
 
-                            if (fi.rbc_filetype == ApiStructureBase.RbcFileType.RBC_FTYPE_DIR) {
+                            if (fi.rbc_filetype == ApiStructureBase.RbcFileType.Directory) {
                                 string p = null;
                                 if (name == null) {
                                     continue;

@@ -853,17 +853,17 @@ namespace GarsaLio
             // The list is cleared first so the items are never added twice. RefreshGlobalSettings
             // and UpdateFirewallSettings read the FirewallType values from these items.
             cmbFirewallType.Items.Clear();
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_None, FirewallType.NoFirewall));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_Socks, FirewallType.FtpProxySocks4));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_SiteHostname, FirewallType.FtpProxySiteSmartHostname));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_UserAfterLogon, FirewallType.FtpProxyUseridAfterLogon));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_UserWithNoLogon, FirewallType.FtpProxyUseridNoLogon));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_OpenWithLogon, FirewallType.FtpProxyOpenWithLogon));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_OpenWithNoLogon, FirewallType.FtpProxyOpenWithNoLogon));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_User1, FirewallType.FtpProxyUserName1));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_User2, FirewallType.FtpProxyUserName2));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_User3, FirewallType.FtpProxyUserName3));
-            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_Transparent, FirewallType.FtpProxyTransparent));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_None, FirewallType.None));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_Socks, FirewallType.Socks));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_SiteHostname, FirewallType.SiteHostname));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_UserAfterLogon, FirewallType.UserAfterLogon));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_UserWithNoLogon, FirewallType.UserWithNoLogon));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_OpenWithLogon, FirewallType.OpenWithLogon));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_OpenWithNoLogon, FirewallType.OpenWithNoLogon));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_User1, FirewallType.User1));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_User2, FirewallType.User2));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_User3, FirewallType.User3));
+            cmbFirewallType.Items.Add(new ComboItem<FirewallType>(Options.Firewall_Option_Transparent, FirewallType.Transparent));
             this.tabControl.SelectedTab = tpGlobalSettings;
             this.Text = "GarsaLio" + Options.Option_Panel_Global_Title;
             RefreshGlobalSettings();
@@ -915,7 +915,7 @@ namespace GarsaLio
         private void RefreshLocalCredentialSettings()
         {
             _isRefreshing = true;
-            txtSyncOwnerPassword.Text = GarsaLio.GalvoNix.GarsaLioGlobal.Inf3();
+            txtSyncOwnerPassword.Text = GarsaLio.GalvoNix.GarsaLioGlobal.Inf3(null);
             _isRefreshing = false;
             updateSaveButtons();
             accountDataChanged = false;
@@ -941,7 +941,7 @@ namespace GarsaLio
         {
             _isRefreshing = true;
             lblDefLoginProgress.Text = "";
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             txtDefLoginUser.Text = GalvoNix.DataProtector.Decrypt(globalSettings.Inf1, GalvoNix.GlobalSettings.smtpPTKey);
             // The user name is decrypted first because its plain text is the key for the password,
             // so these two lines cannot swap. SaveAccountLoginSettings encrypts the same way, so
@@ -955,7 +955,7 @@ namespace GarsaLio
         private void RefreshGlobalSettings()
         {
             _isRefreshing = true;
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             try
             {
                 ComboItem<FirewallType> defComboItem = null;
@@ -965,7 +965,7 @@ namespace GarsaLio
                 // and stops at the first match.
                 foreach (ComboItem<GalvoNix.FirewallType> item in cmbFirewallType.Items)
                 {
-                    if (item.Value == FirewallType.NoFirewall)
+                    if (item.Value == FirewallType.None)
                     {
                         defComboItem = item;
                     }
@@ -995,7 +995,7 @@ namespace GarsaLio
         private void RefreshSmtpSettings()
         {
             _isRefreshing = true;
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             string tmpStr = null;
             try
             {
@@ -1031,8 +1031,8 @@ namespace GarsaLio
             // RefreshGlobalSettings does with its NoFirewall fallback.
             FirewallType fwSelect = ((ComboItem<FirewallType>)cmbFirewallType.SelectedItem).Value;
             bool isEnableProxy =
-                fwSelect != GalvoNix.FirewallType.NoFirewall &&
-                fwSelect != FirewallType.FtpProxyTransparent;
+                fwSelect != GalvoNix.FirewallType.None &&
+                fwSelect != FirewallType.Transparent;
 
             // The proxy boxes are reloaded from globalSettings on every type change, so unsaved
             // text typed in them is replaced by the stored values.
@@ -1056,7 +1056,7 @@ namespace GarsaLio
         /// </summary>
         private void UpdateFirewallSettings()
         {
-            FirewallType fwSelect = FirewallType.NoFirewall;
+            FirewallType fwSelect = FirewallType.None;
             if (cmbFirewallType.SelectedItem != null)
             {
                 fwSelect = ((ComboItem<FirewallType>)cmbFirewallType.SelectedItem).Value;
@@ -1084,15 +1084,15 @@ namespace GarsaLio
         {
             // Writes no fields. It reloads the stored settings and sets isSavedConfig so that
             // closing the dialog returns OK.
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             isSavedConfig = true;
             updateSaveButtons();
         }
         public bool SaveLocalCredentialsSettings()
         {
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             // Encrypted with the key from Inf3key(); no other tab's fields are changed.
-            globalSettings.Inf3 = GalvoNix.DataProtector.Encrypt(txtSyncOwnerPassword.Text, GalvoNix.GlobalSettings.Inf3key());
+            globalSettings.Inf3 = GalvoNix.DataProtector.Encrypt(txtSyncOwnerPassword.Text, GalvoNix.GlobalSettings.Inf3key(null));
             globalSettings.SaveSettings();
             localCredentialDataChanged = false;
             updateSaveButtons();
@@ -1101,7 +1101,7 @@ namespace GarsaLio
 
         public bool SaveAccountLoginSettings()
         {
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             globalSettings.Inf1 = GalvoNix.DataProtector.Encrypt(txtDefLoginUser.Text, GalvoNix.GlobalSettings.smtpPTKey);
             // The password is keyed by the user name as typed, so both fields must be saved
             // together or the stored password will not decrypt on the next refresh.
@@ -1117,7 +1117,7 @@ namespace GarsaLio
         {
             // Each Save method reloads the stored settings first and overwrites only its own tab's
             // fields, so other tabs' stored values are kept.
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             // Stored as 1 or 0. RefreshGlobalSettings treats any value other than 1 as unchecked.
             globalSettings.UseShadowCopyService = chkUseShadowCopy.Checked ? 1 : 0;
             globalSettings.ShowErrorPanel = chkShowErrors.Checked;
@@ -1137,7 +1137,7 @@ namespace GarsaLio
             string tmpStr = null;
             string tmpMessage = null;
             bool isEmailSet = false;
-            globalSettings = GalvoNix.GlobalSettings.LoadSettings();
+            globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             tmpStr = txtLogMailAddress.Text;
             tmpMessage = null;
             if (!string.IsNullOrEmpty(tmpStr))

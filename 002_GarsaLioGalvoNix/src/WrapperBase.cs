@@ -47,6 +47,11 @@ namespace GarsaLio.GalvoNix
         );
 
         /// <summary>
+        /// The engine's true, as its calls return it.
+        /// </summary>
+        public const int AASTRUE = 1;
+
+        /// <summary>
         /// The program's folder; GetRL hands it on to the engine when it is set.
         /// </summary>
         public static string rbtp_app_dir = null;

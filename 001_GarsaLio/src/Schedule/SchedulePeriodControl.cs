@@ -41,6 +41,22 @@ namespace GarsaLio.Schedule
         #endregion
 
         /// <summary>
+        /// The schedule the panel's controls describe.
+        /// </summary>
+        public virtual ScheduleSettings ScheduleSettings
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The title a job with this schedule gets, for a run at runningTime.
+        /// </summary>
+        public virtual string GetDefaultJobTitle(string runningTime)
+        {
+            return "";
+        }
+
+        /// <summary>
         /// Default accepts any settings; derived panels override to reject invalid input.
         /// </summary>
         public virtual bool ValidateSettings()

@@ -335,9 +335,9 @@ namespace GarsaLio.Schedule
             DateStartEndSettings ds = this.DateStartEndSettings;
             // The start date is always appended. The end date is appended only when the schedule
             // is not endless.
-            result += string.Format(ScheduleResource.DefaultTitle_Starting, ds.StartDate.ToString(GarsaLio.GalvoNix.Options.DateFormat));
+            result += string.Format(ScheduleResource.DefaultTitle_Starting, ds.StartDate.ToString(Options.DateFormat));
             if (!ds.IsEndless)
-                result += string.Format(ScheduleResource.DefaultTitle_Ending, ds.EndDate.ToString(GarsaLio.GalvoNix.Options.DateFormat));
+                result += string.Format(ScheduleResource.DefaultTitle_Ending, ds.EndDate.ToString(Options.DateFormat));
 
             return result;
         }
