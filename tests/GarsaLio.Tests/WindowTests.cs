@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using GarsaLio.GalvoNix;
+using Xunit;
+
+namespace GarsaLio.Tests
+{
+    public class WindowTests
+    {
+        public WindowTests()
+        {
+            GarsaLioGlobal.SetCurrentGarsaLioApp(GarsaLioAppName.GarsaLioGuiApp);
+        }
+
+        [Fact]
+        public void MainWindowListsJobsShowsTheRefusalAndTheJobsMessages()
+        {
+            SyncConfig config = TestJobs.SavedJob(TestJobs.NewFolder("src"), TestJobs.NewFolder("dst"));
+            GarsaLioGlobal.SetCurrentGarsaLioApp(GarsaLioAppName.GarsaLioGuiApp);
+            config.SyncConfigName = "Window job " + config.PairKey;
+            config.ResetLastLogPath();
+            config.Save(true);
+            File.WriteAllText(config.LastLogPath, "Copied: report.txt" + Environment.NewLine);
+            WrapperBase.__r = 0;
+
+            using (frmMain main = new frmMain())
+            {
+                ListBox jobs = Dialogs.Find<ListBox>(main, "lstJobs");
+                jobs.SelectedItem = config.SyncConfigName;
+
+                Assert.Contains("Licensing Error: Error Code: -101", Dialogs.Find<Label>(main, "lblLicence").Text);
+                Assert.Equal(config.PairKey, frmMain.appDelegate.CurrentConfig.PairKey);
+                Assert.Contains("Copied: report.txt", Dialogs.Find<TextBox>(main, "txtMessages").Text);
+            }
+            config.Delete();
+        }
+
+        [Fact]
+        public void GeneralTabSavesTheProxyAndRevertBringsItBack()
+        {
+            using (frmGlobalOptions options = new frmGlobalOptions(0))
+            {
+                options.Show();
+                ComboBox type = Dialogs.Find<ComboBox>(options, "cmbFirewallType");
+                type.SelectedIndex = 1;
+                Dialogs.Find<TextBox>(options, "txtProxyServer").Text = "proxy.example";
+                Dialogs.Find<TextBox>(options, "txtProxyPort").Text = "1080";
+                Dialogs.Find<TextBox>(options, "txtProxyUserName").Text = "proxyuser";
+                options.SaveGlobalSettings();
+                Dialogs.Find<TextBox>(options, "txtProxyServer").Text = "changed.example";
+                Dialogs.Find<Button>(options, "revertButton").PerformClick();
+                Assert.Equal("proxy.example", Dialogs.Find<TextBox>(options, "txtProxyServer").Text);
+            }
+            using (frmGlobalOptions options = new frmGlobalOptions(0))
+            {
+                Assert.Equal(FirewallType.Socks, ((ComboItem<FirewallType>)Dialogs.Find<ComboBox>(options, "cmbFirewallType").SelectedItem).Value);
+                Assert.Equal("1080", Dialogs.Find<TextBox>(options, "txtProxyPort").Text);
+                Assert.Equal("proxyuser", Dialogs.Find<TextBox>(options, "txtProxyUserName").Text);
+            }
+            GlobalSettings settings = GlobalSettings.LoadSettings(null);
+            Assert.Equal(new object[] { FirewallType.Socks, "proxy.example", (ushort)1080 }, new object[] { settings.FirewallType, settings.ProxyServer, settings.ProxyPort });
+        }
+
+        [Fact]
+        public void SmtpTabSavesAndTheTestMailReachesTheServer()
+        {
+            using (SmtpListener server = new SmtpListener())
+            using (frmGlobalOptions options = new frmGlobalOptions(1))
+            {
+                options.Show();
+                Dialogs.Find<TextBox>(options, "txtLogMailAddress").Text = "admin@example.com";
+                Dialogs.Find<TextBox>(options, "txtLogMailFrom").Text = "sync@example.com";
+                Dialogs.Find<TextBox>(options, "txtSmtpServer").Text = "127.0.0.1";
+                Dialogs.Find<TextBox>(options, "txtSmtpServerPort").Text = server.Port.ToString();
+                Dialogs.Find<TextBox>(options, "txtSmtpPassword").Text = "mail secret";
+
+                var shown = Dialogs.AnswerMessageBoxes(() => Dialogs.Find<Button>(options, "btnTestEmail").PerformClick());
+
+                Assert.Equal(new[] { "Email Test Succeeded" }, shown);
+                Assert.Contains("Test message from GarsaLio", server.Message);
+                Assert.Equal("mail secret", DataProtector.Decrypt(GlobalSettings.LoadSettings(null).SmtpPass, GlobalSettings.smtpPTKey));
+            }
+            using (frmGlobalOptions options = new frmGlobalOptions(1))
+            {
+                Assert.Equal("admin@example.com", Dialogs.Find<TextBox>(options, "txtLogMailAddress").Text);
+                Assert.Equal("mail secret", Dialogs.Find<TextBox>(options, "txtSmtpPassword").Text);
+                Dialogs.Find<TextBox>(options, "txtLogMailAddress").Text = "not a mail address";
+
+                var shown = Dialogs.AnswerMessageBoxes(() => options.SaveSmtpSettings());
+
+                Assert.StartsWith("Cannot Save Send Email To:", Assert.Single(shown));
+                Assert.Equal("admin@example.com", GlobalSettings.LoadSettings(null).LogMailAddress);
+            }
+        }
+
+        [Fact]
+        public void LoginAndLocalCredentialTabsSaveAndReload()
+        {
+            using (frmGlobalOptions options = new frmGlobalOptions(2))
+            {
+                Dialogs.Find<TextBox>(options, "txtDefLoginUser").Text = "ann";
+                Dialogs.Find<TextBox>(options, "txtDefLoginPass").Text = "ann secret";
+                options.SaveAccountLoginSettings();
+                Dialogs.Select(options, "tpLocalCredentials");
+                Dialogs.Find<TextBox>(options, "txtSyncOwnerPassword").Text = "owner secret";
+                options.SaveLocalCredentialsSettings();
+            }
+            using (frmGlobalOptions options = new frmGlobalOptions(2))
+            {
+                Assert.Equal("ann", Dialogs.Find<TextBox>(options, "txtDefLoginUser").Text);
+                Assert.Equal("ann secret", Dialogs.Find<TextBox>(options, "txtDefLoginPass").Text);
+            }
+            using (frmGlobalOptions options = new frmGlobalOptions(3))
+            {
+                Assert.Equal("owner secret", Dialogs.Find<TextBox>(options, "txtSyncOwnerPassword").Text);
+            }
+            Assert.Equal("owner secret", GarsaLioGlobal.Inf3(null));
+        }
+
+        [Fact]
+        public void ActivationRefusesEmptyAndMismatchedEntries()
+        {
+            using (TFActivation activation = new TFActivation())
+            {
+                activation.Show();
+                Button activate = Dialogs.Find<Button>(activation, "btnActivate");
+                string[] entries = { "", "", "", "",   "pw", "pw", "", "",   "pw", "other", "a@example.com", "a@example.com",
+                                     "pw", "pw", "a@example.com", "b@example.com" };
+                for (int i = 0; i < entries.Length; i += 4)
+                {
+                    Dialogs.Find<TextBox>(activation, "tbPass").Text = entries[i];
+                    Dialogs.Find<TextBox>(activation, "tbConfPass").Text = entries[i + 1];
+                    Dialogs.Find<TextBox>(activation, "tbEmail").Text = entries[i + 2];
+                    Dialogs.Find<TextBox>(activation, "tbConfEmail").Text = entries[i + 3];
+                    Assert.Single(Dialogs.AnswerMessageBoxes(() => activate.PerformClick()));
+                    Assert.Equal(DialogResult.None, activation.DialogResult);
+                }
+                Dialogs.Find<TextBox>(activation, "tbConfEmail").Text = "a@example.com";
+                Assert.Empty(Dialogs.AnswerMessageBoxes(() => activate.PerformClick()));
+                Assert.Equal(DialogResult.OK, activation.DialogResult);
+            }
+        }
+    }
+}
