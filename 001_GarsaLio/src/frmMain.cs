@@ -178,9 +178,16 @@ namespace GarsaLio
             }
             RemoteBrowseFolder browser = new RemoteBrowseFolder(false, false, true, false, false, false, false);
             browser.RemoteBrowsing = JobBrowsing(false);
+            // The chosen path is read from the tree while the dialog still shows it.
+            string chosenPath = null;
+            browser.FormClosing += delegate
+            {
+                if (browser.DialogResult == DialogResult.OK)
+                    chosenPath = browser.SelectedPath;
+            };
             if (browser.ShowDialog(this) == DialogResult.OK)
             {
-                config.TargetPath = browser.SelectedPath;
+                config.TargetPath = chosenPath;
                 config.Save(true);
             }
         }

@@ -402,7 +402,7 @@ namespace GarsaLio.GalvoNix
                                 {
                                     parsedFiles = new ApiStructureBase.RbcFileInfo[parsedDirBuffer.rbc_number_of_lines];
 
-                                    int outBuf = parsedDirBuffer.rbc_line_bufs.ToInt32();
+                                    long outBuf = parsedDirBuffer.rbc_line_bufs.ToInt64();
                                     int structSize = Marshal.SizeOf(typeof(ApiStructureBase.RbcFileInfo));
                                     for (int i = 0; i < parsedDirBuffer.rbc_number_of_lines; i++)
                                     {
@@ -459,7 +459,7 @@ namespace GarsaLio.GalvoNix
                     {
                         if (parseSucceeded == true)
                         {
-                            e.Result = new EnumFoldersFinishedEventArgs(this.rawPathToLoad, allLines, dirLines);
+                            e.Result = new EnumFoldersFinishedEventArgs(this.rawPathToLoad, dirLines, allLines);
                         }
                         else if (!parseSucceeded)
                         {

@@ -875,6 +875,12 @@ int rbwwe_retrieve_folder(rbc_arg_vector *av, void *error_buf)
 
 /* ---- folder listings ---- */
 
+static int by_name(const void *a, const void *b)
+{
+    return strcmp(((const rbc_file_info *)a)->rbc_file_name, ((const rbc_file_info *)b)->rbc_file_name);
+}
+
+/* a folder's entries, sorted by name */
 static rbc_parsed_dir_buffer *load_dir(const char *path)
 {
     DIR *d = opendir(path);
@@ -909,6 +915,7 @@ static rbc_parsed_dir_buffer *load_dir(const char *path)
         free(full);
     }
     closedir(d);
+    qsort(b->rbc_line_bufs, (size_t)b->rbc_number_of_lines, sizeof(rbc_file_info), by_name);
     return b;
 }
 

@@ -18,24 +18,19 @@ namespace GarsaLio.Tests
     public static class Dialogs
     {
         /// <summary>
-        /// Runs the action and closes each message box it shows with the given answer; returns
-        /// their texts.
+        /// Runs the action and closes each message box it shows; returns their texts.
         /// </summary>
-        public static List<string> AnswerMessageBoxes(Action action, DialogResult answer = DialogResult.OK)
+        public static List<string> AnswerMessageBoxes(Action action)
         {
             List<string> texts = new List<string>();
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 100;
             timer.Tick += delegate
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                string text = CloseMessageBox();
+                if (text != null)
                 {
-                    FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (text != null)
-                    {
-                        texts.Add((string)text.GetValue(form));
-                        form.DialogResult = answer;
-                    }
+                    texts.Add(text);
                 }
             };
             timer.Start();
@@ -48,6 +43,72 @@ namespace GarsaLio.Tests
                 timer.Stop();
             }
             return texts;
+        }
+
+        /// <summary>
+        /// Runs a modal dialog while a timer works through the steps, each of which returns
+        /// true once it is done; asserts that all were done.
+        /// </summary>
+        public static void Drive(Action showModal, params Func<bool>[] steps)
+        {
+            int step = 0;
+            DateTime end = DateTime.Now.AddSeconds(60);
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                if (step < steps.Length && steps[step]())
+                {
+                    step++;
+                }
+                if (DateTime.Now > end)
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        form.Close();
+                    }
+                }
+            };
+            timer.Start();
+            showModal();
+            timer.Stop();
+            Xunit.Assert.Equal(steps.Length, step);
+        }
+
+        public static T Open<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The text of an open message box, which it then closes; null when none is open.
+        /// </summary>
+        public static string CloseMessageBox()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (text != null)
+                {
+                    form.DialogResult = DialogResult.OK;
+                    return (string)text.GetValue(form);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Lets the window program handle its events until the condition holds.
+        /// </summary>
+        public static void PumpUntil(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Xunit.Assert.True(condition());
         }
 
         public static T Find<T>(Control form, string name) where T : Control
