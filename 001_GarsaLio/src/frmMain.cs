@@ -210,7 +210,7 @@ namespace GarsaLio
             browser.ShowDialog(this);
         }
 
-        private void EditSchedule()
+        public void EditSchedule()
         {
             if (appDelegate.CurrentConfig != null)
             {

@@ -15,19 +15,15 @@ namespace GarsaLio.GalvoNix
         /// <returns>next scheduled job that must be run. Will returns null if there are no schedule outheres</returns>
         public ScheduleJob NextRunningJob(DateTime lastRunTime)
         {
-            // relevancyTime is overwritten by every job that succeeds. The job returned is the
-            // last one with a non-MinValue run time, not the earliest one.
+            // The job whose next run time comes first; jobs with no further run are passed over.
             DateTime relevancyTime = DateTime.MinValue;
             ScheduleJob result = null;
-        
             foreach (ScheduleJob job in this)
             {
                 DateTime running = DateTime.MinValue;
                 try
                 {
                     running = job.ScheduleSettings.NextRunning(lastRunTime);
-                    
-                    relevancyTime = running;
                 }
                 catch (Exception e)
                 {
@@ -35,15 +31,11 @@ namespace GarsaLio.GalvoNix
                     // does not stop the scan.
                     Console.WriteLine("ScheduleJob NextRunningJob exception: " + e.Message);                                        
                 }
-
-                if (running != DateTime.MinValue)
+                if (running != DateTime.MinValue && (result == null || running < relevancyTime))
+                {
+                    relevancyTime = running;
                     result = job;
-                else
-                    if (running > relevancyTime)
-                    {
-                        relevancyTime = running;
-                        result = job;
-                    }                
+                }
             }
             return result;
         }

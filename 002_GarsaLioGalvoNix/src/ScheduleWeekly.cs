@@ -124,14 +124,14 @@ namespace GarsaLio.GalvoNix
 				}
 				else
 				{						
-					startDateOfWeekPeriodCount = firstDayOfWeek;
-					DateTime now = DateTime.Now;
-					// DayOfWeek counts Sunday as 0, for example Wednesday is 3.
-					currentDayInWeek = (int)now.DayOfWeek;
+					// RunningDays counts Monday as 0, so the scan starts today in the week that
+					// begins on Monday: Wednesday is 2 and Sunday 6.
+					currentDayInWeek = ((int)DateTime.Now.DayOfWeek + 6) % 7;
+					startDateOfWeekPeriodCount = DateTime.Today.AddDays(-currentDayInWeek);
 				}
                     
 
-				if(Thread.CurrentThread.CurrentCulture.DateTimeFormat.
+				if(WeekCount != 1 && Thread.CurrentThread.CurrentCulture.DateTimeFormat.
 					FirstDayOfWeek != DayOfWeek.Monday)
 				{
 					// For cultures not starting on Monday the day index is shifted; with Sunday
@@ -140,8 +140,8 @@ namespace GarsaLio.GalvoNix
 						CurrentCulture.DateTimeFormat.FirstDayOfWeek;
 					currentDayInWeek -= defaultCulture;                       
 				}
-				// Scans each day of one period and then jumps WeekCount weeks; the loop ends on a
-				// match or once past a bounded end date.
+				// Scans the days in order, jumping WeekCount weeks after each Sunday; the loop ends
+				// on a match or once past a bounded end date.
 				while(nextRunning == DateTime.MinValue)
 				{                        
 					for(int i =0;i<RunningDays.Length && 
@@ -160,15 +160,15 @@ namespace GarsaLio.GalvoNix
 							nextRunning = now;
 						}
 						currentDayInWeek++;
+						// Past Sunday the scan goes on in the next period, so days are tried in
+						// date order.
 						if(currentDayInWeek > 6)
-							currentDayInWeek = 0;							
+						{
+							currentDayInWeek = 0;
+							startDateOfWeekPeriodCount = startDateOfWeekPeriodCount.
+								AddDays(7 * WeekCount);
+						}
 					}
-					
-					if(nextRunning == DateTime.MinValue)
-					{
-						startDateOfWeekPeriodCount = startDateOfWeekPeriodCount.
-							AddDays(7 * WeekCount);
-					}							
 					if(DateStartEndSettings.EndDate < startDateOfWeekPeriodCount
 						&& !DateStartEndSettings.IsEndless)
 						break;
