@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GarsaLio.Tests
 {
-    public class BrowserTests
+    public class BrowserTests : CleansUp
     {
         private string served;
         private SyncConfig config;

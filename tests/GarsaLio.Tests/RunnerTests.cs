@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GarsaLio.Tests
 {
-    public class RunnerTests
+    public class RunnerTests : CleansUp
     {
         [Fact]
         public void WithFewerThanTwoArgumentsPrintsUsageAndExitsZero()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GarsaLio.Tests
 {
-    public class SavedDataTests
+    public class SavedDataTests : CleansUp
     {
         [Fact]
         public void JobPasswordsSurviveSaveAndLoad()
@@ -50,6 +50,7 @@ namespace GarsaLio.Tests
             Assert.Equal(new object[] { "Nightly backup", "backup.example", "ann", "/remote/dir", Protocol.FTP, (ushort)2121, config.PairKey, 1, 1, ApiStructureBase.RbcSSLModeType.Explicit, 1, AALoggingLevel.Verbose },
                 new object[] { imported.SyncConfigName, imported.TargetHost, imported.RemoteUser, imported.TargetPath, imported.RemoteProtocol, imported.RemoteHostPort, imported.PairKey, imported.IsMirrorMode, imported.EncryptsContents, imported.SSLMode, imported.UsePassive, imported.LoggingLevel });
             Assert.True(File.Exists(imported.ConfigFilePath));
+            imported.Delete();
         }
 
         [Fact]
@@ -64,7 +65,7 @@ namespace GarsaLio.Tests
         }
     }
 
-    public class ProtectedSettingsTests
+    public class ProtectedSettingsTests : CleansUp
     {
         [Fact]
         public void SmtpPasswordIsProtectedAndBoundToItsPhrase()
@@ -131,6 +132,8 @@ namespace GarsaLio.Tests
                 if (c != null && c.SyncConfigName == "Local" + tag) local = c;
                 if (c != null && c.SyncConfigName == "Remote" + tag) remote = c;
             }
+            local.Delete();
+            remote.Delete();
             Assert.Equal(new object[] { localSource, localTarget, 1 }, new object[] { local.SourcePath, local.TargetPath, local.IsMirrorMode });
             Assert.Equal(new object[] { "files.example", "/home/ann/backup", Protocol.SFTP, (ushort)2222, "ann", "ann secret", 0 },
                 new object[] { remote.TargetHost, remote.TargetPath, remote.RemoteProtocol, remote.RemoteHostPort, remote.RemoteUser, remote.RemotePassword, remote.IsMirrorMode });

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GarsaLio.Tests
 {
-    public class ScheduleRuleTests
+    public class ScheduleRuleTests : CleansUp
     {
         private static DateTime FirstFuture(Func<DateTime, DateTime> candidateIn, DateTime month)
         {
@@ -129,7 +129,7 @@ namespace GarsaLio.Tests
         }
     }
 
-    public class ScheduleEditorTests
+    public class ScheduleEditorTests : CleansUp
     {
         [Fact]
         public void WeeklyScheduleIsSavedFromTheMainWindowAndReopens()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GarsaLio.Tests
 {
-    public class SyncTests
+    public class SyncTests : CleansUp
     {
         public SyncTests()
         {

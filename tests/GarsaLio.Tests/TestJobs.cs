@@ -10,14 +10,46 @@ using Xunit;
 namespace GarsaLio.Tests
 {
     /// <summary>
+    /// The base of the test classes: what a test made goes when it ends.
+    /// </summary>
+    public abstract class CleansUp : IDisposable
+    {
+        public void Dispose()
+        {
+            TestJobs.CleanUp();
+        }
+    }
+
+    /// <summary>
     /// Helpers shared by the tests: scratch folders, saved jobs, and runs of the built programs.
     /// </summary>
     public static class TestJobs
     {
+        private static System.Collections.Generic.List<Action> made = new System.Collections.Generic.List<Action>();
+
+        /// <summary>
+        /// Removes the folders and jobs that the test made.
+        /// </summary>
+        public static void CleanUp()
+        {
+            foreach (Action remove in made)
+            {
+                try
+                {
+                    remove();
+                }
+                catch (IOException)
+                {
+                }
+            }
+            made.Clear();
+        }
+
         public static string NewFolder(string name)
         {
             string path = Path.Combine(Path.GetTempPath(), "garsalio-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(path);
+            made.Add(() => Directory.Delete(path, true));
             return path;
         }
 
@@ -37,6 +69,7 @@ namespace GarsaLio.Tests
             config.TargetPath = target;
             config.PairKey = "9" + Guid.NewGuid().GetHashCode().ToString().Replace("-", "");
             Assert.True(config.Save(true));
+            made.Add(config.Delete);
             return config;
         }
 

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GarsaLio.Tests
 {
-    public class WindowTests
+    public class WindowTests : CleansUp
     {
         public WindowTests()
         {
