@@ -124,6 +124,9 @@ namespace GarsaLio.Tests
                 GarsaLioGlobal.SetCurrentGarsaLioApp(GarsaLioAppName.GarsaLioRunner);
             }
 
+            // The runner itself ran for the job and ended on the refused licence.
+            string log = Path.Combine(GarsaLioGlobal.GetGlobalLogDir("GARSALIO_CRON_SERVICE"), "GarsaLioRunner_" + Environment.UserName + ".log");
+            Assert.Matches("Starting at: .* Sync ID: \\[" + config.PairKey + "\\]", File.ReadAllText(log));
             Assert.Equal(1, finished.Result.ExitCode);
             Assert.False(File.Exists(Path.Combine(config.ConfigFolderPath, config.GetConfigCpyFilename())));
         }
@@ -173,7 +176,7 @@ namespace GarsaLio.Tests
         }
 
         [Fact]
-        public void InvalidSchedulesShowTheirErrorAndSaveNothing()
+        public void InvalidSchedulesShowTheirErrorAndSaveNothingUntilOneIsValid()
         {
             SyncConfig config = TestJobs.SavedJob(TestJobs.NewFolder("src"), TestJobs.NewFolder("dst"));
             GarsaLioGlobal.SetCurrentGarsaLioApp(GarsaLioAppName.GarsaLioGuiApp);
@@ -199,9 +202,21 @@ namespace GarsaLio.Tests
                 ((ISupportDateStartEnd)editor.CurrentPanel).DateStartEndSettings =
                     new DateStartEndSettings { StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(-1), IsEndless = false };
                 Assert.Equal(new[] { "The end date must not be before the start date." }, Dialogs.AnswerMessageBoxes(() => ok.PerformClick()));
+
+                // The panel offers an interval of 1 minute, which the schedule refuses.
+                Dialogs.Find<ComboBox>(editor, "cmbPeriod").SelectedIndex = 1;
+                ComboBox interval = Dialogs.Find<ComboBox>(editor.CurrentPanel, "cmbMinHour");
+                interval.SelectedItem = interval.Items.Cast<ComboItem<int>>().Single(i => i.Value == 1);
+                Assert.Equal(new[] { "The value must be larger than 1" }, Dialogs.AnswerMessageBoxes(() => ok.PerformClick()));
                 Assert.Equal(DialogResult.None, editor.DialogResult);
+                Assert.Empty(SyncConfig.LoadConfigFromFile(config.ConfigFilePath).ScheduleJobs);
+
+                interval.SelectedItem = interval.Items.Cast<ComboItem<int>>().Single(i => i.Value == 5);
+                Assert.Empty(Dialogs.AnswerMessageBoxes(() => ok.PerformClick()));
+                Assert.Equal(DialogResult.OK, editor.DialogResult);
             }
-            Assert.Empty(SyncConfig.LoadConfigFromFile(config.ConfigFilePath).ScheduleJobs);
+            ScheduleMinuteHour saved = Assert.IsType<ScheduleMinuteHour>(SyncConfig.LoadConfigFromFile(config.ConfigFilePath).ScheduleJobs.Single().ScheduleSettings);
+            Assert.Equal(5, saved.MinuteInterval);
         }
     }
 }

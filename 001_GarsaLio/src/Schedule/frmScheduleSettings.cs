@@ -113,7 +113,17 @@ namespace GarsaLio.Schedule
             {
                 return;
             }
-            ScheduleSettings settings = CurrentPanel.ScheduleSettings;
+            ScheduleSettings settings;
+            try
+            {
+                settings = CurrentPanel.ScheduleSettings;
+            }
+            catch (ArgumentException ex)
+            {
+                // A value the schedule refuses, such as an interval of 1 minute.
+                ShowErrorMessage(ex.Message);
+                return;
+            }
             settings.RunningTimeOfDay = new TimeSpan(dtpStartTime.Value.Hour, dtpStartTime.Value.Minute, 0);
             ScheduleJob job = new ScheduleJob();
             job.ScheduleSettings = settings;
