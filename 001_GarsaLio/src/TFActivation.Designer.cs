@@ -153,7 +153,6 @@ namespace GarsaLio {
             // 
             // btnActivate
             // 
-            this.btnActivate.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnActivate.Location = new System.Drawing.Point(220, 354);
             this.btnActivate.Margin = new System.Windows.Forms.Padding(2);
             this.btnActivate.Name = "btnActivate";

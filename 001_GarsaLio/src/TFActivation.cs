@@ -23,11 +23,7 @@ namespace GarsaLio {
         }
 
         private void btnActivate_Click(object sender, EventArgs e) {
-            // Clears DialogResult first because the designer gives this button DialogResult OK,
-            // which would otherwise close the dialog even when a check fails. Only a full pass
-            // sets OK again.
-            this.DialogResult = DialogResult.None;
-            
+            // Only a full pass sets OK, which closes the dialog.
             // Whitespace-only input counts as empty. Both empty checks run before the match
             // checks, so a blank field is reported instead of a mismatch.
             if(this.tbPass.Text.Trim().Length < 1){

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using GarsaLio.GalvoNix;
 using Xunit;
@@ -119,27 +121,49 @@ namespace GarsaLio.Tests
         }
 
         [Fact]
-        public void ActivationRefusesEmptyAndMismatchedEntries()
+        public void ActivationStaysOpenWithTheEntriesOnEachRefusalAndClosesWithOk()
         {
-            using (TFActivation activation = new TFActivation())
+            string[] entries = { "", "", "", "",   "pw", "pw", "", "",   "pw", "other", "a@example.com", "a@example.com",
+                                 "pw", "pw", "a@example.com", "b@example.com",   "pw", "pw", "a@example.com", "a@example.com" };
+            string[] boxes = { "tbPass", "tbConfPass", "tbEmail", "tbConfEmail" };
+            List<string> warnings = new List<string>();
+            List<bool> keptOpen = new List<bool>();
+            TFActivation activation = null;
+            List<Func<bool>> steps = new List<Func<bool>>();
+            for (int i = 0; i < entries.Length; i += 4)
             {
-                activation.Show();
-                Button activate = Dialogs.Find<Button>(activation, "btnActivate");
-                string[] entries = { "", "", "", "",   "pw", "pw", "", "",   "pw", "other", "a@example.com", "a@example.com",
-                                     "pw", "pw", "a@example.com", "b@example.com" };
-                for (int i = 0; i < entries.Length; i += 4)
+                int first = i;
+                steps.Add(() =>
                 {
-                    Dialogs.Find<TextBox>(activation, "tbPass").Text = entries[i];
-                    Dialogs.Find<TextBox>(activation, "tbConfPass").Text = entries[i + 1];
-                    Dialogs.Find<TextBox>(activation, "tbEmail").Text = entries[i + 2];
-                    Dialogs.Find<TextBox>(activation, "tbConfEmail").Text = entries[i + 3];
-                    Assert.Single(Dialogs.AnswerMessageBoxes(() => activate.PerformClick()));
-                    Assert.Equal(DialogResult.None, activation.DialogResult);
-                }
-                Dialogs.Find<TextBox>(activation, "tbConfEmail").Text = "a@example.com";
-                Assert.Empty(Dialogs.AnswerMessageBoxes(() => activate.PerformClick()));
-                Assert.Equal(DialogResult.OK, activation.DialogResult);
+                    if ((activation = Dialogs.Open<TFActivation>()) == null) return false;
+                    for (int b = 0; b < 4; b++) Dialogs.Find<TextBox>(activation, boxes[b]).Text = entries[first + b];
+                    activation.BeginInvoke((Action)(() => Dialogs.Find<Button>(activation, "btnActivate").PerformClick()));
+                    return true;
+                });
+                if (first == entries.Length - 4) break;
+                steps.Add(() =>
+                {
+                    string text = Dialogs.CloseMessageBox();
+                    if (text != null) warnings.Add(text);
+                    return text != null;
+                });
+                steps.Add(() =>
+                {
+                    keptOpen.Add(Dialogs.Open<TFActivation>() == activation
+                        && Enumerable.Range(0, 4).All(b => Dialogs.Find<TextBox>(activation, boxes[b]).Text == entries[first + b]));
+                    return true;
+                });
             }
+
+            using (frmMain main = new frmMain())
+            {
+                main.Show();
+                Dialogs.Drive(() => Dialogs.Find<Button>(main, "btnActivate").PerformClick(), steps.ToArray());
+            }
+
+            Assert.Equal(new[] { "Please enter a password.", "Please enter an e-mail address.", "The passwords do not match.", "The e-mail addresses do not match." }, warnings);
+            Assert.Equal(new[] { true, true, true, true }, keptOpen);
+            Assert.Equal(DialogResult.OK, activation.DialogResult);
         }
     }
 }
