@@ -318,8 +318,12 @@ static void send_message(uint64_t sync_id, int severity, const char *fmt, ...)
 {
     va_list ap;
     va_start(ap, fmt);
-    char *msg = vformat(fmt, ap);
+    char *text = vformat(fmt, ap);
     va_end(ap);
+    if (!text) return;
+    /* the engine's messages end with a line break */
+    char *msg = format("%s\n", text);
+    free(text);
     if (!msg) return;
     if (g_winfo) {
         wchar16 *w = utf8_to_w16(msg);

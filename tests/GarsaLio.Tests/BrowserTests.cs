@@ -131,10 +131,15 @@ namespace GarsaLio.Tests
         public void AnUnservedHostCannotBeReached()
         {
             OpenMainWindowOn("nohost.example");
-            string shown = null;
+            string shown = null, status = null;
 
-            Dialogs.Drive(main.BrowseTarget, () => (shown = Dialogs.CloseMessageBox()) != null);
+            Dialogs.Drive(main.BrowseTarget, () =>
+            {
+                status = Dialogs.Find<TextBox>(Dialogs.Open<RemoteBrowseFolder>(), "statusText").Text;
+                return (shown = Dialogs.CloseMessageBox()) != null;
+            });
 
+            Assert.Equal("Connecting to nohost.example", status);
             Assert.StartsWith("Could not connect to ann@nohost.example: Could not connect to host nohost.example", shown);
             Assert.Null(Dialogs.Open<RemoteBrowseFolder>());
             main.Dispose();

@@ -126,6 +126,40 @@ namespace GarsaLio.Tests
         }
 
         [Fact]
+        public void DuringARunInTheWindowProgramEachMessageStandsOnItsOwnLine()
+        {
+            string source = TestJobs.NewFolder("big");
+            for (int i = 0; i < 2; i++)
+            {
+                using (FileStream f = File.Create(Path.Combine(source, "f" + i + ".bin")))
+                {
+                    f.SetLength(1L << 30);
+                }
+            }
+            SyncConfig config = TestJobs.SavedJob(source, TestJobs.NewFolder("dst"));
+            GarsaLioGlobal.SetCurrentGarsaLioApp(GarsaLioAppName.GarsaLioGuiApp);
+            string board = null;
+
+            // The board as the main window reads it while the second file is being copied.
+            TestJobs.Run(config, whileRunning: () =>
+            {
+                for (int i = 0; i < 3000 && board == null; i++)
+                {
+                    Thread.Sleep(10);
+                    string text = config.ReadMessageBoard();
+                    if (text != null && text.Contains("Copied: "))
+                        board = text;
+                }
+                config.AbortSyncByPid();
+            });
+
+            string[] lines = board.Split('\n');
+            Assert.Equal(3, lines.Length);
+            Assert.StartsWith("Sync ", lines[0]);
+            Assert.Matches("^Copied: f[01].bin$", lines[1]);
+        }
+
+        [Fact]
         public void RetrieveCopiesTheNamedItemsIntoTheRetrieveFolder()
         {
             string served = TestJobs.NewFolder("hosts");
