@@ -24,6 +24,22 @@ namespace GarsaLio.Tests
             return source;
         }
 
+        /// <summary>
+        /// A source of 1 GiB files (sparse here, copied in full), f0.bin onwards, for runs that last.
+        /// </summary>
+        private static string SourceWithBigFiles(int count)
+        {
+            string source = TestJobs.NewFolder("big");
+            for (int i = 0; i < count; i++)
+            {
+                using (FileStream f = File.Create(Path.Combine(source, "f" + i + ".bin")))
+                {
+                    f.SetLength(1L << 30);
+                }
+            }
+            return source;
+        }
+
         [Fact]
         public void LocalJobCopiesFilesLogsAndSavesTheRunNumber()
         {
@@ -98,14 +114,7 @@ namespace GarsaLio.Tests
         [Fact]
         public void AbortByPidStopsALongRunAndIsRunningFollowsThePidFile()
         {
-            string source = TestJobs.NewFolder("big"), target = TestJobs.NewFolder("dst");
-            for (int i = 0; i < 4; i++)
-            {
-                using (FileStream f = File.Create(Path.Combine(source, "f" + i + ".bin")))
-                {
-                    f.SetLength(1L << 30);
-                }
-            }
+            string source = SourceWithBigFiles(4), target = TestJobs.NewFolder("dst");
             SyncConfig config = TestJobs.SavedJob(source, target);
             bool runningDuringRun = false;
 
@@ -128,15 +137,7 @@ namespace GarsaLio.Tests
         [Fact]
         public void DuringARunInTheWindowProgramEachMessageStandsOnItsOwnLine()
         {
-            string source = TestJobs.NewFolder("big");
-            for (int i = 0; i < 2; i++)
-            {
-                using (FileStream f = File.Create(Path.Combine(source, "f" + i + ".bin")))
-                {
-                    f.SetLength(1L << 30);
-                }
-            }
-            SyncConfig config = TestJobs.SavedJob(source, TestJobs.NewFolder("dst"));
+            SyncConfig config = TestJobs.SavedJob(SourceWithBigFiles(2), TestJobs.NewFolder("dst"));
             GarsaLioGlobal.SetCurrentGarsaLioApp(GarsaLioAppName.GarsaLioGuiApp);
             string board = null;
 
