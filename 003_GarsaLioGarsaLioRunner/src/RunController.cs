@@ -120,7 +120,7 @@ namespace GarsaLio.GarsaLioRunner
 			{
 				return;
 			}
-			// Days are dropped. A 25h 3m run logs as 1h:3m.
+			// Whole days count as hours: a run of 25h 3m logs as 25h:3m.
 			TimeSpan duration = DateTime.Now.Subtract(aConfig.LastSyncTime);
 			string aStatus = "completed";
 			// Any nonzero exit code counts as cancelled and leads to return code 2.
@@ -129,7 +129,7 @@ namespace GarsaLio.GarsaLioRunner
 				aStatus = "cancelled";
 				isAborted = true;
 			}
-			GarsaLioGlobal.WriteAppLogMessage("Config " + aConfig.SyncConfigName + " [" + aConfig.PairKey + "] " + aStatus + " at " + DateTime.Now.ToString() + " Result: " + aConfig.LastRunResult+ " Duration: " + duration.Hours + "h:" + duration.Minutes + "m:" + duration.Seconds + "s", false);
+			GarsaLioGlobal.WriteAppLogMessage("Config " + aConfig.SyncConfigName + " [" + aConfig.PairKey + "] " + aStatus + " at " + DateTime.Now.ToString() + " Result: " + aConfig.LastRunResult+ " Duration: " + (int)duration.TotalHours + "h:" + duration.Minutes + "m:" + duration.Seconds + "s", false);
 			hasCompleted = true;
 		}
 
