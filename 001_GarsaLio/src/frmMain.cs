@@ -190,6 +190,8 @@ namespace GarsaLio
                 config.TargetPath = chosenPath;
                 config.Save(true);
             }
+            // However the dialog ended, the browser's connection is released.
+            browser.RemoteBrowsing.Dispose();
         }
 
         /// <summary>
@@ -208,6 +210,7 @@ namespace GarsaLio
             browser.BrowserRootPath = config.TargetPath;
             browser.RemoteBrowsing = browsing;
             browser.ShowDialog(this);
+            browsing.Dispose();
         }
 
         public void EditSchedule()

@@ -64,7 +64,7 @@ namespace GarsaLio.GalvoNix
             OP            = 0x00000004,
             Sync          = 0x00000008,
 
-            All           = 0x00000077
+            All           = 0x0000007F
         };
 
 
@@ -670,11 +670,12 @@ namespace GarsaLio.GalvoNix
              /* PROGRESS buffers: SIZES IN BYTES NOT STRLEN */
             public UInt64  rbww_progress_message_count;
             /// <summary>
-            /// Under the ANSI charset SizeConst counts bytes. This buffer is 32768 * 2 = 65536
-            /// bytes inline, which matches the comment above about sizes in bytes.
+            /// The wide progress message: 32768 * 2 = 65536 bytes inline, as the comment above
+            /// about sizes in bytes says. It holds UTF-16 text, so it is kept as bytes and read
+            /// with Encoding.Unicode; an ANSI string would end at the first zero byte.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_LONG_BUF * 2)]
-            public string rbww_progress_message;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_LONG_BUF * 2)]
+            public byte[] rbww_progress_message;
 
             /* SYNCHRONIZATION VALUES */
             public UInt64       rbc_sync_runner_pid;/* Process ID of sync) */

@@ -331,12 +331,21 @@ namespace GarsaLio.GalvoNix
 			{
 				throw new Exception("Exception encrypting.", e);
 			}
+			finally
+			{
+				if(plainTextBlob.pbData != IntPtr.Zero)
+					Marshal.FreeHGlobal(plainTextBlob.pbData);
+				if(entropyBlob.pbData != IntPtr.Zero)
+					Marshal.FreeHGlobal(entropyBlob.pbData);
+			}
 
 
 
-			// The output blob is allocated by Crypt32 and copied into a managed array.
+			// The output blob is allocated by Crypt32, copied into a managed array and released;
+			// FreeHGlobal is LocalFree on Windows.
 			byte[] cipherText = new byte[cipherTextBlob.cbData];		
 			Marshal.Copy(cipherTextBlob.pbData, cipherText, 0, cipherTextBlob.cbData);
+			Marshal.FreeHGlobal(cipherTextBlob.pbData);
 			return cipherText;
 		}
 			
@@ -405,13 +414,11 @@ namespace GarsaLio.GalvoNix
 					ref cipherBlob, null, ref entropyBlob, IntPtr.Zero, 
 					ref prompt, dwFlags, ref plainTextBlob);
 
-				if(retVal) 
-				{
-                    if(cipherBlob.pbData != IntPtr.Zero)
-                        Marshal.FreeHGlobal(cipherBlob.pbData); 
-                    if(entropyBlob.pbData != IntPtr.Zero)
-				        Marshal.FreeHGlobal(entropyBlob.pbData);
-				}
+				// Released whether or not the data could be unprotected.
+				if(cipherBlob.pbData != IntPtr.Zero)
+					Marshal.FreeHGlobal(cipherBlob.pbData); 
+				if(entropyBlob.pbData != IntPtr.Zero)
+					Marshal.FreeHGlobal(entropyBlob.pbData);
 			}
 			catch
 			{
@@ -423,6 +430,7 @@ namespace GarsaLio.GalvoNix
             {        
 			    byte[] plainText = new byte[plainTextBlob.cbData];
 			    Marshal.Copy(plainTextBlob.pbData, plainText, 0, plainTextBlob.cbData);
+			    Marshal.FreeHGlobal(plainTextBlob.pbData);
 			    return plainText;
             }
 

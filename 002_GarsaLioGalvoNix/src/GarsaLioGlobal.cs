@@ -172,11 +172,12 @@ namespace GarsaLio.GalvoNix
         }
         /// <summary>
         /// The log opens empty: an existing text log is truncated in place and the RTF log is
-        /// deleted. The writer is created only when none is open, so a second call clears the file
-        /// but keeps the old writer.
+        /// deleted. A writer still open from an earlier call is closed first, so the file can be
+        /// truncated and is written anew.
         /// </summary>
         public static void OpenDebugLogfile()
         {
+            CloseDebugLogFile();
             _debugLogCount = 0;
             String debugLogPath = GetDebugLogPath(null);
             String rtfLogPath = GetRTFDebugLogPath(null);
@@ -866,8 +867,11 @@ namespace GarsaLio.GalvoNix
             String v2ConfigPath = GetV2ConfigPath(username);
             String v3ConfigPath = GetConfigPath(username, true);
 
-            // GetV2ConfigPath returns null when the folder is missing, and GetDirectories then
-            // throws. This call sits outside the per-config try.
+            // GetV2ConfigPath returns null when the folder is missing: there is nothing to convert.
+            if (v2ConfigPath == null)
+            {
+                return count;
+            }
             String[] dirs = Directory.GetDirectories(v2ConfigPath, "*", SearchOption.TopDirectoryOnly);
 
             foreach (String aDir in dirs)
@@ -972,7 +976,7 @@ namespace GarsaLio.GalvoNix
                         config.RemoteUser=remoteUser;
                         config.ExternalSourcePath=externalPath;
 
-                        config.RemoteHostPort = (UInt16)sourceUrl.Port;
+                        config.RemoteHostPort = sourceUrl.Port < 0 ? (UInt16)0 : (UInt16)sourceUrl.Port;
                         config.SourcePath = sourceUrl.AbsolutePath;
                         // Any scheme other than "ftp" becomes SFTP.
                         config.RemoteProtocol = sourceUrl.Scheme.ToLower().Equals("ftp") ? Protocol.FTP : Protocol.SFTP;
@@ -1006,7 +1010,7 @@ namespace GarsaLio.GalvoNix
                             }
                         }
 
-                        config.RemoteHostPort = (UInt16)targetUrl.Port;
+                        config.RemoteHostPort = targetUrl.Port < 0 ? (UInt16)0 : (UInt16)targetUrl.Port;
                         config.TargetPath = targetUrl.AbsolutePath;
                         config.RemoteProtocol = targetUrl.Scheme.ToLower().Equals("ftp") ? Protocol.FTP : Protocol.SFTP;
 
@@ -1269,9 +1273,24 @@ namespace GarsaLio.GalvoNix
             // also moves logging into today's date folder.
             if (needsTurning || appLogPath == null || appLogDirPath == null)
             {
+                // Finding the folder may create it, and a failure there is logged again: that
+                // message goes to the console instead of looking the folder up once more.
+                if (resolvingAppLogDir)
+                {
+                    Console.WriteLine(_currentAppName + ": " + aMessage);
+                    return;
+                }
                 // All non-GUI apps log under the service's folder name. Each app and user still
                 // gets its own file name.
-                appLogDirPath = GetGlobalLogDir("GARSALIO_CRON_SERVICE");
+                resolvingAppLogDir = true;
+                try
+                {
+                    appLogDirPath = GetGlobalLogDir("GARSALIO_CRON_SERVICE");
+                }
+                finally
+                {
+                    resolvingAppLogDir = false;
+                }
 
                 if (appLogDirPath == null)
                 {
@@ -1307,6 +1326,8 @@ namespace GarsaLio.GalvoNix
 
         private static String appLogPath = null;
         private static String appLogDirPath = null;
+        [ThreadStatic]
+        private static bool resolvingAppLogDir;
 
         // given a username load all defined synchronization configs
         public static String[] LoadSavedSyncConfigs(String username)

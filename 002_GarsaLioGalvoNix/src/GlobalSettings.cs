@@ -180,9 +180,10 @@ namespace GarsaLio.GalvoNix
 				XmlSerializer writer = new XmlSerializer(typeof(GlobalSettings));
 				// CreateText truncates any existing file, so a failed Serialize can leave it
 				// partial or empty.
-				StreamWriter file = System.IO.File.CreateText(GetConfigFileName(null));
-				writer.Serialize(file, this);
-				file.Close();
+				using (StreamWriter file = System.IO.File.CreateText(GetConfigFileName(null)))
+				{
+					writer.Serialize(file, this);
+				}
 			} catch (Exception e) {
 				Console.WriteLine("GlobalSettings SaveSettingsd exception: " + e.Message);
 			}
@@ -204,9 +205,10 @@ namespace GarsaLio.GalvoNix
 					WrapperBase.DumpException (e);
 				}
 
-				StreamReader file = File.OpenText(GetConfigFileName(username));
-				thisp = (GlobalSettings) writer.Deserialize(file);
-				file.Close();
+				using (StreamReader file = File.OpenText(GetConfigFileName(username)))
+				{
+					thisp = (GlobalSettings) writer.Deserialize(file);
+				}
 			} catch (FileNotFoundException) {
 				thisp = new GlobalSettings();
 			} catch (Exception e) {

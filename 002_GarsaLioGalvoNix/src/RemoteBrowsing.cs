@@ -76,6 +76,10 @@ namespace GarsaLio.GalvoNix
                 tmpArgVector = getArgVector();
 
             }
+            else
+            {
+                tmpArgVector = args;
+            }
             tmpErrorBuffer = new_rbc_error_buffer(0);
 
             if (_tmpHost != null)
@@ -275,11 +279,13 @@ namespace GarsaLio.GalvoNix
         /// </summary>
         public void AbortEnumFolder()
         {
-            if (enumFolderWorker != null)
+            // The worker clears the field when it ends, so it is read once.
+            BackgroundWorker worker = enumFolderWorker;
+            if (worker != null)
             {
-                if (enumFolderWorker.IsBusy)
+                if (worker.IsBusy)
                 {
-                    enumFolderWorker.CancelAsync();
+                    worker.CancelAsync();
                 }
                 rbp_cancel_batch_op(this.ArgVector.WrappedStructurePointer);
                 System.Threading.Thread.Sleep(2000);
@@ -428,6 +434,12 @@ namespace GarsaLio.GalvoNix
                     }
                     catch (Exception ex)
                     {
+                        // A listing that could not be read is a failed one.
+                        parseSucceeded = false;
+                        if (folderContents != IntPtr.Zero)
+                        {
+                            free_rbc_parsed_dir_buffer(ref folderContents);
+                        }
                         System.Console.WriteLine("Browsing failed:" + ex.Message);
                     }
                     if (parsedFiles != null)
@@ -459,6 +471,7 @@ namespace GarsaLio.GalvoNix
                     {
                         if (parseSucceeded == true)
                         {
+                            free_rbc_error_buffer(ref tmpErrorBuffer);
                             e.Result = new EnumFoldersFinishedEventArgs(this.rawPathToLoad, dirLines, allLines);
                         }
                         else if (!parseSucceeded)

@@ -139,7 +139,7 @@ namespace GarsaLio.GalvoNix
 		public ScheduleJob Clone()
 		{
 			ScheduleJob obj = (ScheduleJob)this.MemberwiseClone();
-			obj.scheduleSettings = scheduleSettings.Clone();
+			obj.scheduleSettings = ScheduleSettings.Clone();
 			
 			return obj;
 		}

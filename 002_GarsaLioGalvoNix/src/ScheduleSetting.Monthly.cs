@@ -51,9 +51,8 @@ namespace GarsaLio.GalvoNix
             get { return dayCount; }
             set 
             {
-                // The exception is created but not thrown, so the value is stored anyway.
                 if (value <= 0)
-                    new ArgumentException("This property must be larger than 0");
+                    throw new ArgumentException("This property must be larger than 0");
 
                 dayCount = value; 
             }
@@ -131,12 +130,11 @@ namespace GarsaLio.GalvoNix
         /// <returns>cloned object</returns>
         public override ScheduleSettings Clone()
         {
-            // The base clone is taken to be shallow, so the date range and the month flags are
-            // copied separately. The month flags are copied into the clone's array, not shared
-            // with it.
+            // The base clone is shallow, so the date range and the month flags are copied
+            // separately: the clone gets its own array of month flags.
             ScheduleMonthly newObject = (ScheduleMonthly)base.Clone();
             newObject.DateStartEndSettings = DateStartEndSettings.Clone();
-            RunningMonths.CopyTo(newObject.RunningMonths, 0);
+            newObject.RunningMonths = (bool[])RunningMonths.Clone();
             return newObject;
         }
 
@@ -159,10 +157,11 @@ namespace GarsaLio.GalvoNix
 
             
             DateTime testingData = DateTime.Today;
-            // Walks month by month, at most 12 months, from today. The step moves to the 1st of
-            // the next month: on 14 March, 31 - 14 + 1 = 18 days gives 1 April. The end date is
-            // only checked when the schedule is not endless.
-            for (int i = 0; (i < 12) && (result == DateTime.MinValue) && (testingData <= DateStartEndSettings.EndDate || DateStartEndSettings.IsEndless); testingData = testingData.AddDays(DateTime.DaysInMonth(testingData.Year, testingData.Month) - testingData.Day + 1), i++)
+            // Walks month by month, at most 13 months, from today, so this month of next year is
+            // reached too. The step moves to the 1st of the next month: on 14 March,
+            // 31 - 14 + 1 = 18 days gives 1 April. The end date is only checked when the schedule
+            // is not endless.
+            for (int i = 0; (i < 13) && (result == DateTime.MinValue) && (testingData <= DateStartEndSettings.EndDate || DateStartEndSettings.IsEndless); testingData = testingData.AddDays(DateTime.DaysInMonth(testingData.Year, testingData.Month) - testingData.Day + 1), i++)
             {
                 DateTime runningDay = RunningDayInMonth(testingData.Year, testingData.Month);
 

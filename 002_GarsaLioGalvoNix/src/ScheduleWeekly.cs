@@ -141,8 +141,8 @@ namespace GarsaLio.GalvoNix
 					currentDayInWeek -= defaultCulture;                       
 				}
 				// Scans the days in order, jumping WeekCount weeks after each Sunday; the loop ends
-				// on a match or once past a bounded end date.
-				while(nextRunning == DateTime.MinValue)
+				// on a match, once past a bounded end date, or at once when no day is checked.
+				while(nextRunning == DateTime.MinValue && Array.IndexOf(RunningDays, true) >= 0)
 				{                        
 					for(int i =0;i<RunningDays.Length && 
 						nextRunning == DateTime.MinValue;i++)

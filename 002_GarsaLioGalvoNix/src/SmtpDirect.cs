@@ -78,10 +78,12 @@ namespace GarsaLio.GalvoNix
                 }
             }
 
+            SmtpClient smClient = null;
+            MailMessage msg = null;
             try
             {
                 // Logon to smarthost
-                SmtpClient smClient = new SmtpClient(smtpHost);
+                smClient = new SmtpClient(smtpHost);
                 smClient.Port = port;
                 smClient.EnableSsl = useSsl;
 
@@ -104,7 +106,7 @@ namespace GarsaLio.GalvoNix
                     }
                 }
                 // Prepare message
-                MailMessage msg = new MailMessage(fromAddr,toAddress);
+                msg = new MailMessage(fromAddr,toAddress);
 				msg.Body = message;
                 msg.Subject = subject;
 
@@ -115,6 +117,11 @@ namespace GarsaLio.GalvoNix
             catch (Exception e)
             {
                 errors.Append("Sending message failed: " + e.Message);
+            }
+            finally
+            {
+                if (msg != null) msg.Dispose();
+                if (smClient != null) smClient.Dispose();
             }
 
             if (errors.Length > 0)
@@ -180,10 +187,12 @@ namespace GarsaLio.GalvoNix
                 }
             }
 
+			SmtpClient smClient = null;
+			MailMessage msg = null;
 			try
 			{
 				// Prepare message
-				MailMessage msg = new MailMessage(fromAddr,toAddr);
+				msg = new MailMessage(fromAddr,toAddr);
 				// The subject repeats the body text. For example, syncName "Docs" and body
 				// "finished " give "GarsaLio Docs: finished ".
 				msg.Subject = "GarsaLio " + syncName + ": " + body;
@@ -224,7 +233,7 @@ namespace GarsaLio.GalvoNix
 				}
 
 				// Logon to smarthost
-				SmtpClient smClient = new SmtpClient(smtpHost);
+				smClient = new SmtpClient(smtpHost);
                 smClient.Port = port;
                 smClient.EnableSsl = useSsl;
 				
@@ -253,6 +262,12 @@ namespace GarsaLio.GalvoNix
 			catch (Exception e)
 			{
 				errors.Append("Mailing log failed for " + syncName + ": " + e.Message);
+			}
+			finally
+			{
+				// Disposing the message also closes the attached log file.
+				if (msg != null) msg.Dispose();
+				if (smClient != null) smClient.Dispose();
 			}
 
 			if (errors.Length > 0)

@@ -109,12 +109,11 @@ namespace GarsaLio.GalvoNix
         }
 
         /// <summary>
-        /// ToInt32 throws OverflowException on a 64-bit process when the pointer does not fit in 32
-        /// bits.
+        /// The native wake timer's handle, whole on a 64-bit process too.
         /// </summary>
-        public int TimerArgs()
+        public IntPtr TimerArgs()
         {
-            return timer_args.ToInt32();
+            return timer_args;
         }
 
         /// <summary>
@@ -216,6 +215,18 @@ namespace GarsaLio.GalvoNix
 
         public void Dispose()
         {
+            Stop();
+            timer.Dispose();
+            if (abortTimer != null)
+            {
+                abortTimer.Dispose();
+            }
+            IntPtr argVector = timer_arg_vector;
+            timer_arg_vector = IntPtr.Zero;
+            if (argVector != IntPtr.Zero)
+            {
+                free_rbc_arg_vector(ref argVector);
+            }
         }
 
         #endregion

@@ -81,10 +81,10 @@ namespace GarsaLio.GalvoNix
                 fixed (Byte* lenIntPtr = strBytes)
                 {
                     IntPtr lenIntPtr2 = (IntPtr)lenIntPtr;
+                    IntPtr b64EncPtr = IntPtr.Zero;
                     if (needsB64Encoding)
                     {
                         IntPtr strPtr = Marshal.StringToHGlobalAnsi(aValue);
-                        IntPtr b64EncPtr = IntPtr.Zero;
                         lenInt = WrapperBase.rbc_encode_string_to_base64((System.IntPtr)strPtr, ref b64EncPtr);
                         if (b64EncPtr != IntPtr.Zero)
                         {
@@ -100,6 +100,7 @@ namespace GarsaLio.GalvoNix
                     {
                         WrapperBase.write_to_rb_data(aDataBuf, lenIntPtr2, lenInt, (IntPtr)0);
                     }
+                    WrapperBase.rbc_free(ref b64EncPtr);
                 }
             }
             return true;
@@ -231,7 +232,7 @@ namespace GarsaLio.GalvoNix
                 newCfg.UsePassive = ReadNextIntConfigValue(ref cfgBuf1); //20
                 newCfg.LoggingLevel = (AALoggingLevel)ReadNextIntConfigValue(ref cfgBuf1); //21
 
-                if (tmpPath.Length > 0 && String.IsNullOrEmpty(newCfg.TargetPath))
+                if (!String.IsNullOrEmpty(tmpPath) && String.IsNullOrEmpty(newCfg.TargetPath))
                 {
                     newCfg.TargetPath = tmpPath;
                 }
@@ -283,11 +284,11 @@ namespace GarsaLio.GalvoNix
                     byte[] convertedByteArray = Encoding.Convert(newCfg.RemoteCharacterEncoding,
                                            Encoding.Unicode, convertByteArray, 0, extDataLen);
                     newCfg.TargetPath = Encoding.Unicode.GetString(convertedByteArray);
-                    if (extDataPtr != IntPtr.Zero)
-                    {
-                        WrapperBase.rbc_free(ref extDataPtr);
-                        extDataPtr = IntPtr.Zero;
-                    }
+                }
+                if (extDataPtr != IntPtr.Zero)
+                {
+                    WrapperBase.rbc_free(ref extDataPtr);
+                    extDataPtr = IntPtr.Zero;
                 }
                 // Saved with resetPasswords false, so UserInfoL and EncUserInfoL from the
                 // definition are written as read, not rebuilt from the empty clear-text passwords.
@@ -408,6 +409,7 @@ namespace GarsaLio.GalvoNix
             // text is not copied into errorString.
             if (ret > 0) exportDefPath = defFilePath;
             WrapperBase.free_rbc_error_buffer(ref errBuf);
+            WrapperBase.free_rbc_data_buffer(ref dataBuffer);
             return ret;
         }
 
@@ -1047,15 +1049,18 @@ namespace GarsaLio.GalvoNix
                     {
                         this.syncConfigName = this.PairKey;
                     }
-                    // The source host wins over the target host.
-                    string sh = (sourceHost != null) ? sourceHost : (targetHost != null) ? targetHost :  null;
-                    if (!String.IsNullOrEmpty(sh))
-                    {
-                        this.syncConfigName = sh + "_" + this.Source + "_" + this.Target + "_" + p;
-                    }
                     else
                     {
-                        this.syncConfigName = this.Source + "_" + this.Target + "_" + p;
+                        // The source host wins over the target host.
+                        string sh = (sourceHost != null) ? sourceHost : (targetHost != null) ? targetHost :  null;
+                        if (!String.IsNullOrEmpty(sh))
+                        {
+                            this.syncConfigName = sh + "_" + this.Source + "_" + this.Target + "_" + p;
+                        }
+                        else
+                        {
+                            this.syncConfigName = this.Source + "_" + this.Target + "_" + p;
+                        }
                     }
                 }
                 return this.syncConfigName; 
@@ -1730,9 +1735,10 @@ namespace GarsaLio.GalvoNix
                     }
                 }
                 // CreateText overwrites an existing file in place.
-                StreamWriter w = File.CreateText(filePath);
-                w.Write(xml);
-                w.Close();
+                using (StreamWriter w = File.CreateText(filePath))
+                {
+                    w.Write(xml);
+                }
                 // Set only after a successful write. On any failure the caller's value is kept and
                 // false is returned.
                 savedConfigFilePath = filePath;

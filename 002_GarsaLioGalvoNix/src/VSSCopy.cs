@@ -18,6 +18,7 @@ namespace GarsaLio.GalvoNix
         static Guid gSnapshotSet = Guid.Empty;
         static VssSnapshotProperties oProps = null;
         static string snapshotDriveName = null;
+        static string snapshotOfDrive = null;
 
         /// <summary>
         /// Get a shadow copy path for a given file path.
@@ -45,7 +46,8 @@ namespace GarsaLio.GalvoNix
             }
             catch { }
 
-            if (snapshotDriveName == null)
+            // Only files on the snapshotted drive have a shadow copy path.
+            if (snapshotDriveName == null || !drive.Equals(snapshotOfDrive, StringComparison.OrdinalIgnoreCase))
                 return retval;
 
             newFilePath = origFilePath.Replace(drive, snapshotDriveName + @"\");
@@ -101,6 +103,7 @@ namespace GarsaLio.GalvoNix
 
                     // contains the snapshot device path used for backing up original data
                     snapshotDriveName = oProps.SnapshotDeviceObject;
+                    snapshotOfDrive = drivename;
 
 
                 }
@@ -117,13 +120,18 @@ namespace GarsaLio.GalvoNix
                     if (String.IsNullOrEmpty(snapshotDriveName))
                     {
                         System.Diagnostics.Trace.WriteLine("VSS Cleanup");
-                        if (oVSS != null)
-                            oVSS.AbortBackup();
-                        DisposeVss();
+                        try
+                        {
+                            if (oVSS != null)
+                                oVSS.AbortBackup();
+                        }
+                        finally
+                        {
+                            DisposeVss();
+                        }
                     }
-                    // error is overwritten only when a message was built and the caller's value is
-                    // not null.
-                    if (errormsg.Length > 0 && error != null)
+                    // error is overwritten only when a message was built.
+                    if (errormsg.Length > 0)
                         error = errormsg.ToString();
                 }
             }
@@ -138,6 +146,7 @@ namespace GarsaLio.GalvoNix
             {
                 oVSS.Dispose();
                 snapshotDriveName = null;
+                snapshotOfDrive = null;
                 gSnapshotSet = Guid.Empty;
                 gSnapshot = Guid.Empty;
                 oProps = null;

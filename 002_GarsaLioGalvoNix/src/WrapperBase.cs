@@ -1095,9 +1095,9 @@ namespace GarsaLio.GalvoNix
         /// </summary>
         private static void TranslateFunction(Int32 srcLen, IntPtr wsrc, IntPtr src, Int32 destLen, IntPtr outWCharBuf, IntPtr outUniBuf, IntPtr userData, Int32 remoteEncoding, Int32 isRtl)
         {
-            // Every failure, including an unknown code page number or a destLen that is too small,
-            // is caught here so that no managed exception returns into the native caller. The
-            // output buffer is then left unwritten.
+            // Every failure, including an unknown code page number, is caught here so that no
+            // managed exception returns into the native caller. The output buffer is then left
+            // unwritten.
             try
             {
                 Encoding remoteEncode = System.Text.Encoding.GetEncoding(remoteEncoding);
@@ -1105,7 +1105,7 @@ namespace GarsaLio.GalvoNix
                 if (isRtl == 1)
                 {
                     // Converting ANSI TO WCHAR
-                    byte[] srcAnsiBytes = new byte[destLen];
+                    byte[] srcAnsiBytes = new byte[srcLen + 1];
 
                     //copy ansi string into array
                     int i = 0;
@@ -1128,7 +1128,7 @@ namespace GarsaLio.GalvoNix
                     // COnverting  Wchar to Ansi
                     // Copy wchar into bytes
                     int wLen = srcLen * 2;
-                    byte[] WBytes = new byte[destLen];
+                    byte[] WBytes = new byte[wLen + 1];
                     int i = 0;
                     for (i = 0; i < wLen; i++)
                     {

@@ -51,6 +51,15 @@ namespace GarsaLio.Tests
                 new object[] { imported.SyncConfigName, imported.TargetHost, imported.RemoteUser, imported.TargetPath, imported.RemoteProtocol, imported.RemoteHostPort, imported.PairKey, imported.IsMirrorMode, imported.EncryptsContents, imported.SSLMode, imported.UsePassive, imported.LoggingLevel });
             Assert.True(File.Exists(imported.ConfigFilePath));
             imported.Delete();
+
+            // A job whose target path is empty.
+            SyncConfig noPath = TestJobs.SavedJob(TestJobs.NewFolder("src"), "");
+            noPath.TargetHost = "backup.example";
+            Assert.True(noPath.ExportRetrieveDefinition(TestJobs.NewFolder("export"), ref error, ref path) > 0);
+            noPath.Delete();
+            imported = SyncConfig.ImportRetrieveDefinition(path, ref error);
+            Assert.NotNull(imported);
+            imported.Delete();
         }
 
         [Fact]
@@ -120,20 +129,26 @@ namespace GarsaLio.Tests
             WriteV2Job(v2, "Local" + tag, localSource, localTarget, "Mirror", "");
             WriteV2Job(v2, "Remote" + tag, localSource, "sftp://files.example:2222/home/ann/backup", "Normal",
                 "<RemoteUser>ann</RemoteUser><UserInfo>" + DataProtector.Encrypt("ann secret", "4711") + "</UserInfo><PairKey>4711</PairKey>");
+            // A scheme with no port of its own, and no port given.
+            WriteV2Job(v2, "NoPort" + tag, localSource, "scp://files.example/home/ann", "Normal", "");
 
             int converted = GarsaLioGlobal.ConvertV2DefsToV3(user);
             Directory.Delete(v2, true);
 
-            Assert.Equal(2, converted);
-            SyncConfig local = null, remote = null;
+            Assert.Equal(3, converted);
+            Assert.Equal(0, GarsaLioGlobal.ConvertV2DefsToV3(user));
+            SyncConfig local = null, remote = null, noPort = null;
             foreach (string dir in Directory.GetDirectories(GarsaLioGlobal.GetConfigPath(user, false)))
             {
                 SyncConfig c = SyncConfig.LoadConfig(dir);
                 if (c != null && c.SyncConfigName == "Local" + tag) local = c;
                 if (c != null && c.SyncConfigName == "Remote" + tag) remote = c;
+                if (c != null && c.SyncConfigName == "NoPort" + tag) noPort = c;
             }
             local.Delete();
             remote.Delete();
+            noPort.Delete();
+            Assert.Equal((ushort)0, noPort.RemoteHostPort);
             Assert.Equal(new object[] { localSource, localTarget, 1 }, new object[] { local.SourcePath, local.TargetPath, local.IsMirrorMode });
             Assert.Equal(new object[] { "files.example", "/home/ann/backup", Protocol.SFTP, (ushort)2222, "ann", "ann secret", 0 },
                 new object[] { remote.TargetHost, remote.TargetPath, remote.RemoteProtocol, remote.RemoteHostPort, remote.RemoteUser, remote.RemotePassword, remote.IsMirrorMode });

@@ -46,6 +46,11 @@ namespace GarsaLio.Tests
             weekly.RunningDays = Enumerable.Range(0, 7).Select(i => i == ((int)DateTime.Today.AddDays(3).DayOfWeek + 6) % 7).ToArray();
             weekly.DateStartEndSettings = new DateStartEndSettings { EndDate = DateTime.Today.AddDays(1), IsEndless = false };
             Assert.Equal(DateTime.MinValue, weekly.NextRunning(DateTime.MinValue));
+
+            // No day checked and no end: there is no next run.
+            weekly.RunningDays = new bool[7];
+            weekly.DateStartEndSettings = new DateStartEndSettings();
+            Assert.Equal(DateTime.MinValue, weekly.NextRunning(DateTime.MinValue));
         }
 
         [Fact]
@@ -64,6 +69,16 @@ namespace GarsaLio.Tests
 
             monthly.DateStartEndSettings = new DateStartEndSettings { StartDate = DateTime.Today.AddDays(1) };
             Assert.Equal(DateTime.MinValue, monthly.NextRunning(DateTime.MinValue));
+
+            // Only this month, whose run day has passed: the run is in this month next year.
+            ScheduleMonthly yearly = new ScheduleMonthly { DayCount = 1, RunningTimeOfDay = TimeSpan.Zero };
+            yearly.RunningMonths = Enumerable.Range(1, 12).Select(m => m == month.Month).ToArray();
+            Assert.Equal(month.AddYears(1), yearly.NextRunning(DateTime.MinValue));
+
+            // A copy's month flags are its own.
+            ScheduleMonthly copy = (ScheduleMonthly)yearly.Clone();
+            copy.RunningMonths[month.Month - 1] = false;
+            Assert.True(yearly.RunningMonths[month.Month - 1]);
         }
 
         [Fact]
@@ -84,6 +99,8 @@ namespace GarsaLio.Tests
             }
             Assert.Equal("in 1", jobs.NextRunningJob(DateTime.MinValue).JobTitle);
             Assert.Null(new ScheduleJobCollection().NextRunningJob(DateTime.MinValue));
+            // A new job copies with its default schedule.
+            Assert.IsType<ScheduleDaily>(new ScheduleJob().Clone().ScheduleSettings);
         }
 
         [Fact]
