@@ -243,7 +243,11 @@ namespace GarsaLio
                         obsoleteTreeNodes.Add(tn);
                     }
 
+                    // A failed listing changes nothing in the tree and ends any descent.
                     if (e.AllFiles == null && e.Folders == null) {
+                        initialPathQueue = null;
+                        imgAnimation.Visible = false;
+                        Cursor.Current = Cursors.Default;
                         return;
                     }
 
@@ -364,7 +368,8 @@ namespace GarsaLio
                 // next queued child. The descent ends when the queue empties or a name is not
                 // found, and the last reached node is selected.
                 if (initialPathQueue != null) {
-                    if (initialPathQueue.Count > 0) {
+                    // A path no longer in the tree ends the descent.
+                    if (initialPathQueue.Count > 0 && parentNode != null) {
                         string nextNodeName = initialPathQueue.Dequeue();
                         if (!parentNode.IsExpanded) {
                             parentNode.Expand();
@@ -390,7 +395,7 @@ namespace GarsaLio
                     }
                 } else {
                     imgAnimation.Visible = false;
-                    if (!parentNode.IsExpanded) {
+                    if (parentNode != null && !parentNode.IsExpanded) {
                         parentNode.Expand();
                     }
                 }
@@ -522,7 +527,10 @@ namespace GarsaLio
 			// but this is the right place to close down).
 			if (isRetrieveMode) {
 				if (!RetrieveSelectedFiles()) {
-					Cleanup();
+					// Nothing was checked: the dialog stays open for a choice.
+					btnCancel.Enabled = true;
+					btnRetrieveAll.Enabled = true;
+					btnUncheckAll.Enabled = true;
 					return;
 				} else {
 					Cleanup();
@@ -741,9 +749,10 @@ namespace GarsaLio
 			
 			CreateNewRemoteFolder nwf = new CreateNewRemoteFolder();
 			DialogResult dlgRes = nwf.ShowDialog(this);
+			String nfullpath = nwf.FolderName;
+			nwf.Dispose();
 			
-			if (dlgRes == DialogResult.OK && !string.IsNullOrEmpty(nwf.FolderName)) {
-				String nfullpath = nwf.FolderName;
+			if (dlgRes == DialogResult.OK && !string.IsNullOrEmpty(nfullpath)) {
 
 				// encode name to remote encoding
 				if (RemoteBrowsing._remoteEncoding != null) {
@@ -892,6 +901,7 @@ namespace GarsaLio
 			if (node == homeNode) {
 				DialogResult dlgRes = MessageBox.Show(Properties.Resources.RemoteFolderBrowse_Retrieve_Warning, Properties.Resources.AlertBoxTitle, MessageBoxButtons.OKCancel);
 				if (dlgRes != DialogResult.OK) {
+					e.Cancel = true;
 					return;
 				}
 			}

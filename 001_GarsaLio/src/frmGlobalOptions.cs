@@ -917,8 +917,8 @@ namespace GarsaLio
             _isRefreshing = true;
             txtSyncOwnerPassword.Text = GarsaLio.GalvoNix.GarsaLioGlobal.Inf3(null);
             _isRefreshing = false;
+            localCredentialDataChanged = false;
             updateSaveButtons();
-            accountDataChanged = false;
         }
 
         /// <summary>
@@ -948,8 +948,8 @@ namespace GarsaLio
             // changing the user name changes the key the password is stored under.
             txtDefLoginPass.Text = GalvoNix.DataProtector.Decrypt(globalSettings.Inf2, txtDefLoginUser.Text);
             _isRefreshing = false;
-            updateSaveButtons();
             accountDataChanged = false;
+            updateSaveButtons();
         }
 
         private void RefreshGlobalSettings()
@@ -1015,8 +1015,8 @@ namespace GarsaLio
                     if (port > 0)
                         txtSmtpServerPort.Text = tmpStr;
                 }
-                updateSaveButtons();
                 smtpDataChanged = false;
+                updateSaveButtons();
             }
             catch { }
             finally
@@ -1082,8 +1082,12 @@ namespace GarsaLio
         }
         private void SaveSettings()
         {
-            // Writes no fields. It reloads the stored settings and sets isSavedConfig so that
-            // closing the dialog returns OK.
+            // Saves the login or the sync owner page being left, then reloads the stored settings
+            // and sets isSavedConfig so that closing the dialog returns OK.
+            if (_currentPageEntityFlag == ENTITY_LOGIN_CREDENTIALS)
+                SaveAccountLoginSettings();
+            else
+                SaveLocalCredentialsSettings();
             globalSettings = GalvoNix.GlobalSettings.LoadSettings(null);
             isSavedConfig = true;
             updateSaveButtons();
@@ -1231,10 +1235,16 @@ namespace GarsaLio
             tmpStr = txtSmtpServerPort.Text;
             if (!string.IsNullOrEmpty(tmpStr))
             {
-                // Non-numeric text throws FormatException here, after the checks above and before
-                // anything is written. btnOk_Click catches it; a save started from a tab switch
-                // does not.
-                globalSettings.SmtpPort = Convert.ToInt32(tmpStr);
+                // Non-numeric text is refused like the checks above, before anything is written.
+                try
+                {
+                    globalSettings.SmtpPort = Convert.ToInt32(tmpStr);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Cannot Save SMTP Port: " + ex.Message);
+                    return;
+                }
             }
             else
             {
@@ -1447,6 +1457,7 @@ namespace GarsaLio
             if (globalDataChanged ) return true;
             if (smtpDataChanged) return true;
             if (userLevelDataChanged) return true;
+            if (localCredentialDataChanged) return true;
             return false;
         }
 
@@ -1501,8 +1512,8 @@ namespace GarsaLio
                             case ENTITY_SMTP_SETTINGS:
                                 SaveSmtpSettings();
                                 break;
-                            // Covers the login and sync owner entities, which go through
-                            // SaveSettings instead of their own Save methods.
+                            // Covers the login and sync owner entities: SaveSettings saves the
+                            // one being left.
                             default:
                                 SaveSettings();
                                 break;
@@ -1556,30 +1567,30 @@ namespace GarsaLio
         }
 
         /// <summary>
-        /// Reloads only the page on screen from storage, which also clears its change flag. Also
-        /// called when the user answers No on leaving a page.
+        /// Reloads only the page last shown from storage, which also clears its change flag. That
+        /// is the page on screen, or the page being left when the user answers No on leaving it.
         /// </summary>
         private void revertButton_Click(object sender, EventArgs e)
         {
-            if (tabControl.SelectedTab == tpGlobalSettings)
+            if (_currentPage == tpGlobalSettings)
             {
                 RefreshGlobalSettings();
             }
             else
             {
-                if (tabControl.SelectedTab == tpSMTPSettings)
+                if (_currentPage == tpSMTPSettings)
                 {
                     RefreshSmtpSettings();
                 }
                 else
                 {
-                    if (tabControl.SelectedTab == tpAccountLogin)
+                    if (_currentPage == tpAccountLogin)
                     {
                         RefreshAccountLoginSettings();
                     }
                     else
                     {
-                        if (tabControl.SelectedTab == tpLocalCredentials)
+                        if (_currentPage == tpLocalCredentials)
                         {
                             RefreshLocalCredentialSettings();
                         }

@@ -108,15 +108,37 @@ namespace GarsaLio.Tests
         public void RetrieveCopiesTheCheckedItems()
         {
             OpenMainWindowOn("files.example");
+            bool rootChecked = true, cancelEnabled = false;
+            string noneChecked = null;
 
             Dialogs.Drive(main.Retrieve,
                 () => Tree() != null && Tree().Nodes.Count > 0 && Loaded(Tree().Nodes[0], "a", "b", "x.txt"),
+                // Checking the root is called off on its warning.
                 () =>
                 {
+                    Dialogs.Open<RemoteBrowseFolder>().BeginInvoke((Action)(() => Tree().Nodes[0].Checked = true));
+                    return true;
+                },
+                () => Dialogs.CloseMessageBox(DialogResult.Cancel) != null,
+                // Ok after Uncheck All says that nothing is checked, and the dialog stays usable.
+                () =>
+                {
+                    rootChecked = Tree().Nodes[0].Checked;
+                    Tree().Nodes[0].Nodes["a"].Checked = true;
+                    Click("btnUncheckAll");
+                    return Click("btnOk");
+                },
+                () => (noneChecked = Dialogs.CloseMessageBox()) != null,
+                () =>
+                {
+                    cancelEnabled = Dialogs.Find<Button>(Dialogs.Open<RemoteBrowseFolder>(), "btnCancel").Enabled;
                     Tree().Nodes[0].Nodes["a"].Checked = true;
                     Tree().Nodes[0].Nodes["x.txt"].Checked = true;
                     return Click("btnOk");
                 });
+            Assert.False(rootChecked);
+            Assert.NotNull(noneChecked);
+            Assert.True(cancelEnabled);
             SyncConfig job = frmMain.appDelegate.CurrentConfig;
             Dialogs.PumpUntil(() => job.IsNotRunningInGUI());
 

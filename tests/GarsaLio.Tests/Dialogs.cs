@@ -18,16 +18,17 @@ namespace GarsaLio.Tests
     public static class Dialogs
     {
         /// <summary>
-        /// Runs the action and closes each message box it shows; returns their texts.
+        /// Runs the action and closes each message box it shows with the answer; returns their
+        /// texts.
         /// </summary>
-        public static List<string> AnswerMessageBoxes(Action action)
+        public static List<string> AnswerMessageBoxes(Action action, DialogResult answer = DialogResult.OK)
         {
             List<string> texts = new List<string>();
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 100;
             timer.Tick += delegate
             {
-                string text = CloseMessageBox();
+                string text = CloseMessageBox(answer);
                 if (text != null)
                 {
                     texts.Add(text);
@@ -81,16 +82,17 @@ namespace GarsaLio.Tests
         }
 
         /// <summary>
-        /// The text of an open message box, which it then closes; null when none is open.
+        /// The text of an open message box, which it then closes with the answer; null when none
+        /// is open.
         /// </summary>
-        public static string CloseMessageBox()
+        public static string CloseMessageBox(DialogResult answer = DialogResult.OK)
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                 if (text != null)
                 {
-                    form.DialogResult = DialogResult.OK;
+                    form.DialogResult = answer;
                     return (string)text.GetValue(form);
                 }
             }

@@ -222,6 +222,10 @@ namespace GarsaLio.Tests
 
                 // The panel offers an interval of 1 minute, which the schedule refuses.
                 Dialogs.Find<ComboBox>(editor, "cmbPeriod").SelectedIndex = 1;
+                int changes = 0;
+                editor.CurrentPanel.ScheduleDataChanged += delegate { changes++; };
+                Dialogs.Find<DateTimePicker>(editor.CurrentPanel, "dtpStartDate").Value = DateTime.Today.AddDays(1);
+                Assert.Equal(1, changes);
                 ComboBox interval = Dialogs.Find<ComboBox>(editor.CurrentPanel, "cmbMinHour");
                 interval.SelectedItem = interval.Items.Cast<ComboItem<int>>().Single(i => i.Value == 1);
                 Assert.Equal(new[] { "The value must be larger than 1" }, Dialogs.AnswerMessageBoxes(() => ok.PerformClick()));

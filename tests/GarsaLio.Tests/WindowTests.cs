@@ -53,6 +53,12 @@ namespace GarsaLio.Tests
                 Dialogs.Find<TextBox>(options, "txtProxyServer").Text = "changed.example";
                 Dialogs.Find<Button>(options, "revertButton").PerformClick();
                 Assert.Equal("proxy.example", Dialogs.Find<TextBox>(options, "txtProxyServer").Text);
+
+                // Leaving an edited page without saving reverts that page, so the next switch
+                // asks nothing.
+                Dialogs.Find<TextBox>(options, "txtProxyServer").Text = "changed.example";
+                Assert.Single(Dialogs.AnswerMessageBoxes(() => Dialogs.Select(options, "tpSMTPSettings"), DialogResult.No));
+                Assert.Empty(Dialogs.AnswerMessageBoxes(() => Dialogs.Select(options, "tpAccountLogin")));
             }
             using (frmGlobalOptions options = new frmGlobalOptions(0))
             {
@@ -93,31 +99,40 @@ namespace GarsaLio.Tests
 
                 Assert.StartsWith("Cannot Save Send Email To:", Assert.Single(shown));
                 Assert.Equal("admin@example.com", GlobalSettings.LoadSettings(null).LogMailAddress);
+
+                // A port that is no number is refused when the page is saved on leaving it.
+                options.Show();
+                Dialogs.Find<TextBox>(options, "txtLogMailAddress").Text = "admin@example.com";
+                Dialogs.Find<TextBox>(options, "txtSmtpServerPort").Text = "twenty-five";
+                shown = Dialogs.AnswerMessageBoxes(() => Dialogs.Select(options, "tpGlobalSettings"), DialogResult.Yes);
+                Assert.StartsWith("Cannot Save SMTP Port:", shown.Last());
             }
         }
 
         [Fact]
         public void LoginAndLocalCredentialTabsSaveAndReload()
         {
+            string user = "ann" + Guid.NewGuid().ToString("N").Substring(0, 6), owner = user + " owner";
             using (frmGlobalOptions options = new frmGlobalOptions(2))
             {
-                Dialogs.Find<TextBox>(options, "txtDefLoginUser").Text = "ann";
+                // Each page is saved by answering Yes on leaving it.
+                options.Show();
+                Dialogs.Find<TextBox>(options, "txtDefLoginUser").Text = user;
                 Dialogs.Find<TextBox>(options, "txtDefLoginPass").Text = "ann secret";
-                options.SaveAccountLoginSettings();
-                Dialogs.Select(options, "tpLocalCredentials");
-                Dialogs.Find<TextBox>(options, "txtSyncOwnerPassword").Text = "owner secret";
-                options.SaveLocalCredentialsSettings();
+                Assert.Single(Dialogs.AnswerMessageBoxes(() => Dialogs.Select(options, "tpLocalCredentials"), DialogResult.Yes));
+                Dialogs.Find<TextBox>(options, "txtSyncOwnerPassword").Text = owner;
+                Assert.Single(Dialogs.AnswerMessageBoxes(() => Dialogs.Select(options, "tpSMTPSettings"), DialogResult.Yes));
             }
             using (frmGlobalOptions options = new frmGlobalOptions(2))
             {
-                Assert.Equal("ann", Dialogs.Find<TextBox>(options, "txtDefLoginUser").Text);
+                Assert.Equal(user, Dialogs.Find<TextBox>(options, "txtDefLoginUser").Text);
                 Assert.Equal("ann secret", Dialogs.Find<TextBox>(options, "txtDefLoginPass").Text);
             }
             using (frmGlobalOptions options = new frmGlobalOptions(3))
             {
-                Assert.Equal("owner secret", Dialogs.Find<TextBox>(options, "txtSyncOwnerPassword").Text);
+                Assert.Equal(owner, Dialogs.Find<TextBox>(options, "txtSyncOwnerPassword").Text);
             }
-            Assert.Equal("owner secret", GarsaLioGlobal.Inf3(null));
+            Assert.Equal(owner, GarsaLioGlobal.Inf3(null));
         }
 
         [Fact]

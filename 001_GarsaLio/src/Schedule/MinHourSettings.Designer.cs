@@ -47,6 +47,7 @@ namespace GarsaLio.Schedule {
             this.dateStartEndSettings.Size = new System.Drawing.Size(263, 60);
             this.dateStartEndSettings.StartDate = new System.DateTime(2006, 5, 6, 13, 19, 31, 392);
             this.dateStartEndSettings.TabIndex = 7;
+            this.dateStartEndSettings.SettingsChanged += new System.EventHandler(this.FormDataChanged);
             // 
             // MinHourSettings
             // 

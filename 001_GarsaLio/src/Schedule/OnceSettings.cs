@@ -100,8 +100,8 @@ namespace GarsaLio.Schedule
             // after both, so the ValueChanged raised while loading happens with it set.
             InternalDataChange = true;
             base.SetInterfaceData(job, dateStartEndSettings);
-            // For any other schedule type, the picker keeps its current date.
-            if (job.ScheduleSettings is ScheduleOnce)
+            // Without a job, or for any other schedule type, the picker keeps its current date.
+            if (job != null && job.ScheduleSettings is ScheduleOnce)
             {
                 dtpRunOn.Value = ((ScheduleOnce)job.ScheduleSettings).RunOn;
             }
