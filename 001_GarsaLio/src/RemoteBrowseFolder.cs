@@ -243,7 +243,7 @@ namespace GarsaLio
                         obsoleteTreeNodes.Add(tn);
                     }
 
-                    // A failed listing changes nothing in the tree and ends any descent.
+                    // A completion with no lists changes nothing in the tree and ends any descent.
                     if (e.AllFiles == null && e.Folders == null) {
                         initialPathQueue = null;
                         imgAnimation.Visible = false;
