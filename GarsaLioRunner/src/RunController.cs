@@ -108,7 +108,7 @@ namespace GarsaLio.GarsaLioRunner
 			// There is no timeout. The loop ends at most about two seconds after the finish event.
 			while (!hasCompleted)
 			{
-				System.Threading.Thread.Sleep(2000);
+				Thread.Sleep(2000);
 			}
 			return (!isAborted ? 0 : 2);
 		}
