@@ -173,7 +173,7 @@ namespace GarsaLio.GalvoNix
         {
             UTF8Encoding encodingType = new UTF8Encoding();        
             byte[] inBuffer = encodingType.GetBytes(b64EncryptedString);
-            string encodedBuffer = null;
+            string decodedBuffer = null;
             int inBufferLen = inBuffer.Length;
             int outBufferLen = 0;
 
@@ -190,12 +190,12 @@ namespace GarsaLio.GalvoNix
                     {
                         byte[] outBytes = new byte[outBufferLen];
                         Marshal.Copy(outBuffer, outBytes, 0, outBufferLen);
-                        encodedBuffer = encodingType.GetString(outBytes);
+                        decodedBuffer = encodingType.GetString(outBytes);
                     }
                     WrapperBase.rbc_free(ref outBuffer);
                 }
             }
-            return encodedBuffer;
+            return decodedBuffer;
         }
 
         public static string Encrypt(string dataToEncrypt, string encodingPhrase)

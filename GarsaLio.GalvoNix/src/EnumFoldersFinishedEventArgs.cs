@@ -29,10 +29,10 @@ namespace GarsaLio.GalvoNix {
 		/// Success form: the given lists are kept as passed, so later changes by the caller show
 		/// through.
 		/// </summary>
-		public		EnumFoldersFinishedEventArgs(string path, List<object> folders, List<object> allfls)
+		public		EnumFoldersFinishedEventArgs(string path, List<object> folders, List<object> allFiles)
 		{
             this.folders    = folders;
-			this.allFiles   = allfls;
+			this.allFiles   = allFiles;
 			this.exception  = null;
             this.path       = path;
 		}

@@ -158,7 +158,7 @@ namespace GarsaLio.GalvoNix
                     }
                     else
                     {
-                        status = rbww_load_dir_data(tmpArgVector, tmpErrorBuffer, ref tmpFolder, IntPtr.Zero, rawPathToLoad, 16);
+                        status = rbww_load_dir_data(tmpArgVector, tmpErrorBuffer, ref tmpFolder, IntPtr.Zero, rawPathToLoad, (int)ApiStructureBase.RbcLoadDirMode.DirLoadNamesOnly);
                     }
                     // This is assigned whatever the status, so rootFolderContents can be set even
                     // after a failed load.
@@ -209,17 +209,17 @@ namespace GarsaLio.GalvoNix
                 gs.ProxyUser, gs.ProxyPassword, gs.ProxyPort);
                 
             rbpSiteData = new RBPSiteData(site);
-            int tmpLogModule = 8;
-            int tmpLogSeverity = 0;
+            int tmpLogLevel = 8;
+            int tmpLogModules = 0;
             if (GarsaLioGlobal.HasDebugLog())
             {
-                tmpLogModule = 1;
-                tmpLogSeverity = 119;
+                tmpLogLevel = 1;
+                tmpLogModules = 119;
             }
             args =
                     new_rbc_arg_vector_v3_w(OperationCode.ListDirectory,
-                    tmpLogModule,
-                    tmpLogSeverity,
+                    tmpLogLevel,
+                    tmpLogModules,
                     0, "", tmpEncodingBodyName,
                     null, null, null, null, null, null,
                     null, IntPtr.Zero, null, null,
@@ -231,8 +231,8 @@ namespace GarsaLio.GalvoNix
             // Both calls below apply the same log settings, to args and to IntPtr.Zero.
             if (GarsaLioGlobal.HasDebugLog())
             {
-                rbc_set_log_attributes(args, (ApiStructureBase.RbcLogModule)127, ApiStructureBase.RbcLogSeverity.Debug);
-                rbc_set_log_attributes(IntPtr.Zero, (ApiStructureBase.RbcLogModule)127, ApiStructureBase.RbcLogSeverity.Debug);
+                rbc_set_log_attributes(args, ApiStructureBase.RbcLogModule.All, ApiStructureBase.RbcLogSeverity.Debug);
+                rbc_set_log_attributes(IntPtr.Zero, ApiStructureBase.RbcLogModule.All, ApiStructureBase.RbcLogSeverity.Debug);
             }
             else
             {
@@ -288,7 +288,7 @@ namespace GarsaLio.GalvoNix
                     worker.CancelAsync();
                 }
                 rbp_cancel_batch_op(this.ArgVector.WrappedStructurePointer);
-                System.Threading.Thread.Sleep(2000);
+                Thread.Sleep(2000);
             }
         }
 
@@ -345,9 +345,9 @@ namespace GarsaLio.GalvoNix
                 {
                     
                     bool parseSucceeded = false;
-                    System.Collections.Generic.List<object> dirLines = new List<object>();
-                    System.Collections.Generic.List<object> allLines = new List<object>();
-                    System.IntPtr folderContents = IntPtr.Zero;
+                    List<object> dirLines = new List<object>();
+                    List<object> allLines = new List<object>();
+                    IntPtr folderContents = IntPtr.Zero;
                     ApiStructureBase.RbcFileInfo[] parsedFiles = null;
                     IntPtr tmpErrorBuffer;
                     if ((rawPathToLoad == null) && (!String.IsNullOrEmpty(AADefines.AATargetRootFolderName)))
@@ -390,7 +390,7 @@ namespace GarsaLio.GalvoNix
                             // changed in place, so the finished event reports the converted path.
                             rawPathToLoad = rawPathToLoad.Replace('/', '\\');
                             rawPathToLoad = rawPathToLoad.TrimEnd('\\');
-                            status = rbww_load_dir_data(args, tmpErrorBuffer, ref folderContents, IntPtr.Zero, rawPathToLoad, 16);
+                            status = rbww_load_dir_data(args, tmpErrorBuffer, ref folderContents, IntPtr.Zero, rawPathToLoad, (int)ApiStructureBase.RbcLoadDirMode.DirLoadNamesOnly);
                         }
 
                         // Any non-zero status is success, even if no entries are copied below.

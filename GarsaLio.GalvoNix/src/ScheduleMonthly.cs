@@ -23,7 +23,7 @@ namespace GarsaLio.GalvoNix
         /// <summary>
         /// Member field for <see cref="RunningMonths"/>
         /// </summary>
-        private bool[] runningMonts = new bool[] { true, true, true, true, true, true, true, true, true, true, true, true };
+        private bool[] runningMonths = new bool[] { true, true, true, true, true, true, true, true, true, true, true, true };
 
         /// <summary>
         /// Member field for <see cref="DateStartEndSettings"/>
@@ -85,7 +85,7 @@ namespace GarsaLio.GalvoNix
         /// <exception cref="System.IndexOutOfRangeException">thrown when <paramref name="value"/> is not 12 elements length</exception>
         public bool[] RunningMonths
         {
-            get { return runningMonts; }
+            get { return runningMonths; }
             set 
             {
                 if (value == null)
@@ -95,7 +95,7 @@ namespace GarsaLio.GalvoNix
                 if (value.Length != 12)
                     throw new IndexOutOfRangeException("The length of passed array must be 12");
 
-                runningMonts = value; 
+                runningMonths = value; 
             }
         }
 
