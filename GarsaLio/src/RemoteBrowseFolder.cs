@@ -284,11 +284,9 @@ namespace GarsaLio
                                 // A size string is preferred over the display name. The size
                                 // string is read as UTF-16 and the display name as ANSI.
                                 if (fileSizeString != IntPtr.Zero) {
-                                    String fileSizeString2 = Marshal.PtrToStringUni(fileSizeString);
-                                    childTreeNode.Text = fileSizeString2;
+                                    childTreeNode.Text = Marshal.PtrToStringUni(fileSizeString);
                                 } else if (displayName != IntPtr.Zero) {
-                                    String displayName2 = Marshal.PtrToStringAnsi(displayName);
-                                    childTreeNode.Text = displayName2;
+                                    childTreeNode.Text = Marshal.PtrToStringAnsi(displayName);
                                 }
                             }
 
@@ -357,8 +355,8 @@ namespace GarsaLio
                         }
                     }
 
-                    foreach (AATreeNode btni in obsoleteTreeNodes) {
-                        parentNode.Nodes.Remove(btni);
+                    foreach (AATreeNode obsoleteNode in obsoleteTreeNodes) {
+                        parentNode.Nodes.Remove(obsoleteNode);
                     }
 
                     parentNode.Tag = true;
@@ -374,7 +372,7 @@ namespace GarsaLio
                         if (!parentNode.IsExpanded) {
                             parentNode.Expand();
                         }
-                        AATreeNode newInitNode = (AATreeNode)parentNode.childNodeWithName(nextNodeName);
+                        AATreeNode newInitNode = parentNode.childNodeWithName(nextNodeName);
                         if (newInitNode != null) {
                             EnumerateFolders(newInitNode);
                         } else {
@@ -503,7 +501,7 @@ namespace GarsaLio
 
 		private void btnOk_Click(object sender, System.EventArgs e) {
 			if (!isRetrieveMode) {
-				bool isRoot = (tvwFolders.SelectedNode == (AATreeNode)tvwFolders.Nodes[0]);
+				bool isRoot = (tvwFolders.SelectedNode == tvwFolders.Nodes[0]);
 				if (isSource) {
 					if (isRoot) {
 						DialogResult res = MessageBox.Show(Properties.Resources.SourceRootFolderWarning, "Alert", MessageBoxButtons.YesNo);
@@ -679,9 +677,8 @@ namespace GarsaLio
 					parentNode.Text = BrowserRootPath.Length > 1 ? Path.GetFileName(BrowserRootPath) : BrowserRootPath;
 				}
 			}
-			string rawfullpth = string.Empty;
 			string parentText = parentNode.Text;
-			rawfullpth = parentNode.RawFullPath;
+			string rawFullPath = parentNode.RawFullPath;
 
 			// The animation covers the tree's client area while a level loads.
 			this.imgAnimation.Size = this.tvwFolders.ClientRectangle.Size;
@@ -698,7 +695,7 @@ namespace GarsaLio
 			Application.DoEvents();
 			// Must be set before EnumFolders, because the completion handler reads it back to find
 			// the node to fill.
-			RemoteBrowsing.rawPathToLoad = rawfullpth;
+			RemoteBrowsing.rawPathToLoad = rawFullPath;
 			RemoteBrowsing.EnumFolders();
 
 		}
@@ -719,7 +716,7 @@ namespace GarsaLio
 		private void FormDataChanged(object sender, System.EventArgs e)
 		{
 			bool noSelection = tvwFolders.SelectedNode == null;
-			bool isRoot = (tvwFolders.SelectedNode == (AATreeNode)tvwFolders.Nodes[0]);
+			bool isRoot = (tvwFolders.SelectedNode == tvwFolders.Nodes[0]);
 			if (isSource) {
 				btnOk.Enabled = !noSelection;
 				return;
@@ -747,30 +744,30 @@ namespace GarsaLio
 				return;
 			}
 			
-			CreateNewRemoteFolder nwf = new CreateNewRemoteFolder();
-			DialogResult dlgRes = nwf.ShowDialog(this);
-			String nfullpath = nwf.FolderName;
-			nwf.Dispose();
+			CreateNewRemoteFolder newFolderDialog = new CreateNewRemoteFolder();
+			DialogResult dlgRes = newFolderDialog.ShowDialog(this);
+			String newFolderPath = newFolderDialog.FolderName;
+			newFolderDialog.Dispose();
 			
-			if (dlgRes == DialogResult.OK && !string.IsNullOrEmpty(nfullpath)) {
+			if (dlgRes == DialogResult.OK && !string.IsNullOrEmpty(newFolderPath)) {
 
 				// encode name to remote encoding
 				if (RemoteBrowsing._remoteEncoding != null) {
-					nfullpath = WrapperBase.ConvertStringToRemoteEncoding(nfullpath, RemoteBrowsing._remoteEncoding);
+					newFolderPath = WrapperBase.ConvertStringToRemoteEncoding(newFolderPath, RemoteBrowsing._remoteEncoding);
 				}
 
 				// A name without a slash is created inside the currently selected folder.
-				if(!nfullpath.Contains("/")) {
-				    nfullpath = FullRemotePath() + "/" + nfullpath;
+				if(!newFolderPath.Contains("/")) {
+				    newFolderPath = FullRemotePath() + "/" + newFolderPath;
 				}
 
-				if (remoteBrowsing.CreateFolder(nfullpath)) {
+				if (remoteBrowsing.CreateFolder(newFolderPath)) {
 					// Setting InitialPath makes the rebuilt tree descend to the new folder and
 					// select it.
-					InitialPath = nfullpath;
+					InitialPath = newFolderPath;
 					EnumerateFolders(null);
 				} else {
-					MessageBox.Show(this, string.Format(Properties.Resources.RemoteLogin_Exception, "Could not create new folder ", nfullpath, ", error: ", this.remoteBrowsing.errorBuffer.ErrorMessage));
+					MessageBox.Show(this, string.Format(Properties.Resources.RemoteLogin_Exception, "Could not create new folder ", newFolderPath, ", error: ", this.remoteBrowsing.errorBuffer.ErrorMessage));
 				}
 			}
 		}
@@ -826,7 +823,7 @@ namespace GarsaLio
 					if (nodesInPath == null) {
 						nodesInPath = new List<String>();
 						// first nxt element in array is the parent directory
-						if ((AATreeNode)iterNode.Parent == homeFolderNode) {
+						if (iterNode.Parent == homeFolderNode) {
 							nodesInPath.Add(Properties.Resources.DestinationRootFolder);
 						} else {
 							nodesInPath.Add(iterNode.Parent.Text);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using GarsaLio.GalvoNix;
 
-using GarsaLioIcon = System.Drawing.Icon;
 
 namespace GarsaLio
 {
@@ -771,7 +770,7 @@ namespace GarsaLio
             this.Controls.Add(this.tabControl);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.HelpButton = true;
-            this.Icon = ((GarsaLioIcon)(resources.GetObject("$this.Icon")));
+            this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "frmGlobalOptions";
@@ -1627,10 +1626,10 @@ namespace GarsaLio
         {
             SaveSmtpSettings();
             string msg = "";
-            bool err = SmtpDirect.Send(Environment.UserName, "GarsaLio Test", "Test message from GarsaLio", null, true, ref  msg);
+            bool sent = SmtpDirect.Send(Environment.UserName, "GarsaLio Test", "Test message from GarsaLio", null, true, ref  msg);
             // A true result from Send means success; on failure the returned message is shown if
             // it is non-empty.
-            MessageBox.Show(err ? "Email Test Succeeded" : (msg.Length > 0 ? msg : "Email Test Failed!"));
+            MessageBox.Show(sent ? "Email Test Succeeded" : (msg.Length > 0 ? msg : "Email Test Failed!"));
         }
 
         private void txtSyncOwnerPassword_TextChanged(object sender, EventArgs e)

@@ -71,43 +71,43 @@ namespace GarsaLio.Schedule {
         }
 
         public override string GetDefaultJobTitle(string runningTime) {
-            string tmp = "";
+            string periodText = "";
             // These cases must match the constructor's list, and an unlisted value gives an empty
             // title. For 120 the result is the gbSchedule text, a space, then the two-hours label.
             // runningTime is not used.
             switch (((ComboItem<int>)cmbMinHour.SelectedItem).Value) {
                 case 1:
-                    tmp = ScheduleResource.option_period_1_Minute;
+                    periodText = ScheduleResource.option_period_1_Minute;
                     break;
                 case 5:
-                    tmp = ScheduleResource.option_period_5_Minute;
+                    periodText = ScheduleResource.option_period_5_Minute;
                     break;
                 case 10:
-                    tmp = ScheduleResource.option_period_10_Minute;
+                    periodText = ScheduleResource.option_period_10_Minute;
                     break;
                 case 20:
-                    tmp = ScheduleResource.option_period_20_Minute;
+                    periodText = ScheduleResource.option_period_20_Minute;
                     break;
                 case 30:
-                    tmp = ScheduleResource.option_period_30_Minute;
+                    periodText = ScheduleResource.option_period_30_Minute;
                     break;
                 case 60:
-                    tmp = ScheduleResource.option_period_1_Hour;
+                    periodText = ScheduleResource.option_period_1_Hour;
                     break;
                 case 120:
-                    tmp = ScheduleResource.option_period_2_Hours;
+                    periodText = ScheduleResource.option_period_2_Hours;
                     break;
                 case 180:
-                    tmp = ScheduleResource.option_period_3_Hours;
+                    periodText = ScheduleResource.option_period_3_Hours;
                     break;
                 case 600:
-                    tmp = ScheduleResource.option_period_10_Hours;
+                    periodText = ScheduleResource.option_period_10_Hours;
                     break;
                 default:
                     return "";
             }
 
-            return ScheduleResource.gbSchedule + " " + tmp;
+            return ScheduleResource.gbSchedule + " " + periodText;
 
         }
 

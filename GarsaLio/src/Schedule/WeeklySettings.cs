@@ -251,17 +251,17 @@ namespace GarsaLio.Schedule
             // checkboxes keep their current state, which is all seven days checked on a new panel.
             if (job.ScheduleSettings is GalvoNix.ScheduleWeekly)
             {
-                GalvoNix.ScheduleWeekly ss = (GalvoNix.ScheduleWeekly)job.ScheduleSettings;
-                this.chMonday.Checked = ss.RunningDays[0];
-                this.chTuesday.Checked = ss.RunningDays[1];
-                this.chWednesday.Checked = ss.RunningDays[2];
-                this.chThursday.Checked = ss.RunningDays[3];
-                this.chFriday.Checked = ss.RunningDays[4];
-                this.chSaturday.Checked = ss.RunningDays[5];
-                this.chSunday.Checked = ss.RunningDays[6];
+                GalvoNix.ScheduleWeekly weekly = (GalvoNix.ScheduleWeekly)job.ScheduleSettings;
+                this.chMonday.Checked = weekly.RunningDays[0];
+                this.chTuesday.Checked = weekly.RunningDays[1];
+                this.chWednesday.Checked = weekly.RunningDays[2];
+                this.chThursday.Checked = weekly.RunningDays[3];
+                this.chFriday.Checked = weekly.RunningDays[4];
+                this.chSaturday.Checked = weekly.RunningDays[5];
+                this.chSunday.Checked = weekly.RunningDays[6];
                 // A weekly job's stored dates take precedence over the dateStartEndSettings
                 // argument.
-                this.DateStartEndSettings = ss.DateStartEndSettings;
+                this.DateStartEndSettings = weekly.DateStartEndSettings;
             }
             else if (dateStartEndSettings != null)
             {
@@ -302,29 +302,29 @@ namespace GarsaLio.Schedule
         {
             string days = "";
             string result = "";
-            List<string> alRunningDays = new List<string>();
+            List<string> runningDays = new List<string>();
             if (this.chMonday.Checked)
-                alRunningDays.Add(ScheduleResource.DayNames_Monday);
+                runningDays.Add(ScheduleResource.DayNames_Monday);
             if (this.chTuesday.Checked)
-                alRunningDays.Add(ScheduleResource.DayNames_Tuesday);
+                runningDays.Add(ScheduleResource.DayNames_Tuesday);
             if (this.chWednesday.Checked)
-                alRunningDays.Add(ScheduleResource.DayNames_Wednesday);
+                runningDays.Add(ScheduleResource.DayNames_Wednesday);
             if (this.chThursday.Checked)
-                alRunningDays.Add(ScheduleResource.DayNames_Thursday);
+                runningDays.Add(ScheduleResource.DayNames_Thursday);
             if (this.chFriday.Checked)
-                alRunningDays.Add(ScheduleResource.DayNames_Friday);
+                runningDays.Add(ScheduleResource.DayNames_Friday);
             if (this.chSaturday.Checked)
-                alRunningDays.Add(ScheduleResource.DayNames_Saturday);
+                runningDays.Add(ScheduleResource.DayNames_Saturday);
             if (this.chSunday.Checked)
-                alRunningDays.Add(ScheduleResource.DayNames_Sunday);
+                runningDays.Add(ScheduleResource.DayNames_Sunday);
             // With no day checked the title is an empty string, not a partial one.
-            if (alRunningDays.Count == 0)
+            if (runningDays.Count == 0)
             {
                 return result;
             }
             // Joins the day names in Monday-to-Sunday order. For example, Monday and Friday
             // checked gives "Monday, Friday".
-            foreach (string day in alRunningDays)
+            foreach (string day in runningDays)
             {
                 if (days == "")
                     days += day;
